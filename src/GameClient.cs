@@ -168,6 +168,21 @@ public class GameClient : MonoBehaviour
     private void OnConnect(IAsyncResult ar)
     {
         UIDebug.LogAsync("<<<<<<< OnConnect");
+        // A failed attempt (no server, or a host that does not resolve) drops this client, so the
+        // next retry of Update builds a fresh one.
+        TcpClient pClient = (TcpClient)ar.AsyncState;
+        try
+        {
+            pClient.EndConnect(ar);
+        }
+        catch (Exception kException)
+        {
+            Debug.LogWarning("connection failed: " + kException.Message);
+            pClient.Close();
+            m_pClientConnection = null;
+            return;
+        }
+
         m_pNetworkStream = m_pClientConnection.GetStream();
 
         // The IsConnected check keeps a second read thread from being started on the same

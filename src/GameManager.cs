@@ -43,6 +43,7 @@ public class GameManager : MonoBehaviour {
 
    [SerializeField] private GameObject Stage;
    [SerializeField] private GameObject HeroPrefab;
+   [SerializeField] private GameObject BonusPrefab;
    [SerializeField] private GameObject Marker;
    [SerializeField] private GameObject MarkerCross;
    [SerializeField] private GameObject TargetMarker;
@@ -587,6 +588,7 @@ public class GameManager : MonoBehaviour {
       m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.MOVE), OnMove);
       m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.CHAT), OnChat);
       m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.BONUS_SPAWNED), OnBonusSpawned);
+      m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.BONUS_COLLECTED), OnBonusCollected);
       m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.STATUS_UPDATE), OnStatusUpdate);
       m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.GAME_UPDATE), OnGameUpdate);
       m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.RESTORE_HP), OnRestoreHp);
@@ -838,6 +840,7 @@ public class GameManager : MonoBehaviour {
    }
 
    public void ResetNickname() {
+      SetNickname(GameUtils.Random<string>(DefaultNicknames));
    }
 
    public string Nickname {
@@ -1134,6 +1137,7 @@ public class GameManager : MonoBehaviour {
    }
 
    private void SpawnBonus(Skill.SkillTypes eType, int iPos, int iBonusID, bool bInstant = false) {
+      StartCoroutine(SpawnBonusSafe(m_pBonusPositions.Find(iPos + string.Empty).position, eType, iPos, iBonusID, bInstant));
    }
 
    IEnumerator SpawnBonusSafe(Vector3 kPos, Skill.SkillTypes eBonusType, int iPos, int iBonusID, bool bInstant) {
@@ -1145,9 +1149,14 @@ public class GameManager : MonoBehaviour {
 
          yield return new WaitForSeconds(fTimetoWait);
       }
+
+      Bonus pBonus = ((GameObject)GameObject.Instantiate(BonusPrefab, kPos, Quaternion.identity)).GetComponent<Bonus>();
+      pBonus.Setup((Bonus.BonusTypes)eBonusType, iPos, iBonusID);
+      m_kBonuses[iBonusID] = pBonus;
    }
 
    public void SendBonusCollect(Bonus pCollectedBonus) {
+      m_pClient.SendToServer(new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.BONUS_COLLECTED, m_pClient.ID + "_" + pCollectedBonus.BonusID));
    }
 
    private void OnBonusCollected(MsgPacket kData) {
@@ -1392,6 +1401,7 @@ public class GameManager : MonoBehaviour {
    }
 
    private void OnLoginWithPlayerClass(Hero.HeroClasses eClass) {
+      SelectClass(eClass);
       LoginMenu.ShowConnecting();
       m_pClient.Connect(null);
    }
@@ -3296,6 +3306,13 @@ public class GameManager : MonoBehaviour {
    }
 
    public void ShowUnlockedPotions() {
+      PlayerPrefs.SetInt("UnlockedPotionsShown", 1);
+      PlayerPrefs.Save();
+
+      UnlockedUI.gameObject.SetActive(false);
+      UnlockedUI.gameObject.SetActive(true);
+      GameAudioManager.Instance.PlaySound("artifact_unlock", false);
+      UnlockedUI.SetupUnlockedPotions();
    }
 
    public void ShowUnlockedSkill(Skill pSkill) {

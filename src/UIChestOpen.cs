@@ -13,7 +13,16 @@ public class UIChestOpen : MonoBehaviour
 
     public void Setup(string strResponse)
     {
-        
+        // The prize text lists its parts separated by ',', one part a slot.
+        string[] aPrizes = strResponse.Split(',');
+        for (int i = 0; i < TestSlots.Length; i++)
+        {
+            TestSlots[i].gameObject.SetActive(i < aPrizes.Length);
+            if (i < aPrizes.Length)
+                TestSlots[i].DebugText.text = aPrizes[i];
+        }
+
+        Chest3d.SetActive(true);
     }
 
     void OnDisable()

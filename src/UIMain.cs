@@ -724,5 +724,6 @@ public class UIMain : MonoBehaviour
 
     public void OnResetDataClick()
     {
+        GameManager.Instance.ResetGameData();
     }
 }

@@ -26,6 +26,7 @@ public class UIServerButton : MonoBehaviour
             // The saved name has to be a valid Servers value, or Enum.Parse throws; when nothing
             // is saved, "Local" is used.
             GameClient.Servers iLastServer = (GameClient.Servers)System.Enum.Parse(typeof(GameClient.Servers), PlayerPrefs.GetString("LastServerType", "Local"));
+            GameClient.Server = iLastServer;
 
             foreach (UIServerButton button in serverButtons)
             {
