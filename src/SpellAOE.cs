@@ -89,7 +89,7 @@ public class SpellAOE : MonoBehaviour {
 		Vector3 targetPosition = pCaster.transform.position;
 		// Skillshot spells centre the sphere on the aimed skillshot position.
 		// forceLocalPositionsForCheck keeps it on the caster.
-		if (!m_forceLocalPositionsForCheck && GameManager.Instance.GetSkill(m_eSkillType).SkillshotType != Skill.SkillshotTypes.NoShot) {
+		if (!m_forceLocalPositionsForCheck && GameManager.Instance.GetSkill(m_eSkillType).SkillshotType != Skill.SkillShotTypes.None) {
 			targetPosition = GameManager.Instance.GetSkillShotPosition ();
 		}
 	

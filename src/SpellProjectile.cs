@@ -190,7 +190,7 @@ public class SpellProjectile : MonoBehaviour
 			float ping = GameManager.Instance.GetRTT() / 1000f;
 
 			//if player (no bot)
-			if ( m_pCaster.PlayerType == Hero.PlayerTypes.Human )
+			if ( !m_pCaster.IsBot )
 			{
 				float realtimeTillHits = distanceEnemyPosToSkillHit / speedToUse;
 

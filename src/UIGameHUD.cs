@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngineExtension;
 
 /// <summary>
 /// Heads-up display for a match: score, timer, target frame, mana, skill slots, notices and chat.
@@ -299,7 +298,7 @@ public class UIGameHUD : MonoBehaviour
         FriendlyBg.SetActive(true);
         EnemyBg.SetActive(false);
 
-        if (pTarget.PlayerType == Hero.PlayerTypes.OwnPlayer)
+        if (pTarget.PlayerType == Hero.PlayerTypes.Player)
         {
             TargetHpBar.sprite = GameManager.Instance.PlayerBarImageSprite;
         }

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using UnityEngineExtension.EaseCurve;
 using UnityEngine.Advertisements;
-using UnityEngineExtension.Iterators;
 
 /// <summary>
 /// End-of-match screen. It shows the outcome, the experience and level-up animation, rating and

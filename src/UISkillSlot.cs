@@ -339,7 +339,7 @@ public class UISkillSlot : MonoBehaviour
             return;
         }
 
-        if (!GameManager.SkillshotReady && m_pSkill.SkillshotType != Skill.SkillShotType.NONE)
+        if (!GameManager.SkillshotReady && m_pSkill.SkillshotType != Skill.SkillShotTypes.None)
         {
             Debug.Log("place skillshot now!");
             GameManager.Instance.WaitForSkillshot(this);
@@ -459,7 +459,7 @@ public class UISkillSlot : MonoBehaviour
             }
         }
 
-        if (m_pSkill.SkillCastType == Skill.SkillCastTypes._USE_INSTANTLY)
+        if (m_pSkill.SkillCastType == Skill.SkillCastTypes.Instant || m_pSkill.SkillCastType == Skill.SkillCastTypes.InstantRequireEndCast)
         {
             successCasting = GameManager.Instance.ThePlayer.PlayerStartCastClick_Instant(m_pSkill.SkillType, targetToCast, castOnSelf);
         }
@@ -482,7 +482,7 @@ public class UISkillSlot : MonoBehaviour
         {
             if (!m_pSkill.CastOnSelf && !m_pSkill.IsAOE)
             {
-                if (!m_pSkill.CastOnFriendlyTargets || m_pSkill.SkillCastType != Skill.SkillCastTypes._USE_INSTANTLY)
+                if (!m_pSkill.CastOnFriendlyTargets || (m_pSkill.SkillCastType != Skill.SkillCastTypes.Instant && m_pSkill.SkillCastType != Skill.SkillCastTypes.InstantRequireEndCast))
                 {
                     GameManager.WaitForMouseDown = true;
                 }

@@ -9,12 +9,12 @@ public class UIStarterPack : MonoBehaviour
     
     void Start()
     {
-		InAppPurchaseProduct ipp = RalvaRelManager.Instance.GetInAppProductInfo(sku);
+		InAppPurchaseProduct ipp = WoW_InAppManager.Instance.GetInAppProductInfo(sku);
 		float discount = 0.80f;
 		double prevPrice = ipp.localizedPrice / (1.0f - discount);
 		int intPrice = (int)prevPrice;
 		PrevPriceText.text = intPrice.ToString("F2") + "";
-		PriceText.text = RalvaRelManager.Instance.GetPriceForPurchaseButton(11);
+		PriceText.text = WoW_InAppManager.Instance.GetPriceForPurchaseButton(11);
 	}
 
 
@@ -29,7 +29,7 @@ public class UIStarterPack : MonoBehaviour
 
 	public void OnClickPurchase()
 	{
-		RalvaRelManager.Instance.PurchaseProduct(sku, OnPurchaseSuccess);
+		WoW_InAppManager.Instance.PurchaseProduct(sku, OnPurchaseSuccess);
 	}
 
 	void OnEnable()
