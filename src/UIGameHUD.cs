@@ -99,6 +99,7 @@ public class UIGameHUD : MonoBehaviour
 
     public void LeaveMatchClick()
     {
+        GameManager.Instance.LeaveMatch();
     }
 
     public void ShowDamageEffect()

@@ -46,7 +46,6 @@ namespace UnityEngine {
          GameObject go = new GameObject(src.name);
          go.m_bActiveSelf = src.m_bActiveSelf;
          go.layer = src.layer;
-         go.tag = src.tag;
          kMap[src] = go;
          Transform st = src.transform;
          if (st is RectTransform) go.transform.ReplaceWith(new RectTransform());

@@ -10,8 +10,6 @@ namespace UnityEngine {
       public GameObject gameObject { get { return m_kGameObject; } }
       public Transform transform { get { return m_kGameObject.transform; } }
       public override string name { get { return m_kGameObject.name; } set { m_kGameObject.name = value; } }
-      public string tag { get { return m_kGameObject.tag; } set { m_kGameObject.tag = value; } }
-      public bool CompareTag(string t) { return m_kGameObject.tag == t; }
 
       public Component GetComponent(Type type) { return m_kGameObject.GetComponent(type); }
       public T GetComponent<T>() { return m_kGameObject.GetComponent<T>(); }
@@ -20,7 +18,6 @@ namespace UnityEngine {
       public T GetComponentInChildren<T>(bool includeInactive) { return m_kGameObject.GetComponentInChildren<T>(includeInactive); }
       public T[] GetComponentsInChildren<T>() { return m_kGameObject.GetComponentsInChildren<T>(false); }
       public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_kGameObject.GetComponentsInChildren<T>(includeInactive); }
-      public T GetComponentInParent<T>() { return m_kGameObject.GetComponentInParent<T>(); }
 
       public void SendMessage(string methodName) { m_kGameObject.SendMessage(methodName); }
       public void SendMessage(string methodName, object value) { m_kGameObject.SendMessage(methodName, value); }
@@ -68,14 +65,6 @@ namespace UnityEngine {
 
       public void StopCoroutine(Coroutine routine) {
          if (routine != null) Engine.Finish(routine);
-      }
-      public void StopCoroutine(IEnumerator routine) {
-         foreach (Coroutine c in m_kCoroutines.ToArray()) {
-            if (c.m_kRoutine == routine) Engine.Finish(c);
-         }
-      }
-      public void StopAllCoroutines() {
-         foreach (Coroutine c in m_kCoroutines.ToArray()) Engine.Finish(c);
       }
 
       public static void print(object message) { Debug.Log(message); }

@@ -20,34 +20,22 @@ namespace UnityEngine.EventSystems {
          set { s_kCurrent = value; }
       }
 
-      public GameObject currentSelectedGameObject { get; private set; }
-      public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
-      public bool IsPointerOverGameObject() { return false; }
       public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { raycastResults.Clear(); }
 
       void OnEnable() { s_kCurrent = this; }
    }
 
-   public abstract class AbstractEventData {
-      public bool used { get; private set; }
-      public virtual void Use() { used = true; }
-   }
-
-   public class BaseEventData : AbstractEventData {
+   public class BaseEventData {
       public BaseEventData(EventSystem eventSystem) { }
-      public GameObject selectedObject { get; set; }
    }
 
    public class PointerEventData : BaseEventData {
       public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
       public Vector2 position { get; set; }
-      public Vector2 pressPosition { get; set; }
-      public int pointerId { get; set; }
    }
 
    public struct RaycastResult {
       public GameObject gameObject { get; set; }
-      public float distance;
    }
 
    public enum EventTriggerType {
@@ -81,10 +69,7 @@ namespace UnityEngine.EventSystems {
          }
       }
 
-      public virtual void OnPointerEnter(PointerEventData eventData) { Execute(EventTriggerType.PointerEnter, eventData); }
-      public virtual void OnPointerExit(PointerEventData eventData) { Execute(EventTriggerType.PointerExit, eventData); }
       public virtual void OnPointerDown(PointerEventData eventData) { Execute(EventTriggerType.PointerDown, eventData); }
       public virtual void OnPointerUp(PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
-      public virtual void OnPointerClick(PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
    }
 }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Events {
    public delegate void UnityAction();
    public delegate void UnityAction<T0>(T0 arg0);
-   public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
    // Listeners added in code are not serialized, so an Instantiate clone starts without them (as in Unity).
    [Serializable]
@@ -13,8 +12,6 @@ namespace UnityEngine.Events {
       [NonSerialized] List<UnityAction> m_kCalls = new List<UnityAction>();
 
       public void AddListener(UnityAction call) { m_kCalls.Add(call); }
-      public void RemoveListener(UnityAction call) { m_kCalls.Remove(call); }
-      public void RemoveAllListeners() { m_kCalls.Clear(); }
       public void Invoke() {
          foreach (UnityAction a in m_kCalls.ToArray()) a();
       }
@@ -25,8 +22,6 @@ namespace UnityEngine.Events {
       [NonSerialized] List<UnityAction<T0>> m_kCalls = new List<UnityAction<T0>>();
 
       public void AddListener(UnityAction<T0> call) { m_kCalls.Add(call); }
-      public void RemoveListener(UnityAction<T0> call) { m_kCalls.Remove(call); }
-      public void RemoveAllListeners() { m_kCalls.Clear(); }
       public void Invoke(T0 arg0) {
          foreach (UnityAction<T0> a in m_kCalls.ToArray()) a(arg0);
       }

@@ -20,8 +20,6 @@ namespace UnityEngine {
       public Transform transform { get { return (Transform)m_kComponents[0]; } }
       public GameObject gameObject { get { return this; } }
       public int layer { get; set; }
-      public string tag { get; set; } = "Untagged";
-      public bool CompareTag(string t) { return tag == t; }
 
       public bool activeSelf { get { return m_bActiveSelf; } }
       public bool activeInHierarchy {
@@ -103,15 +101,6 @@ namespace UnityEngine {
          foreach (Transform child in t.m_kChildren) {
             if (includeInactive || child.gameObject.m_bActiveSelf) CollectInChildren(child, includeInactive, k);
          }
-      }
-      public T GetComponentInParent<T>() {
-         for (Transform t = transform; t != null; t = t.m_kParent) {
-            if (t.gameObject.activeInHierarchy) {
-               T c = t.gameObject.GetComponent<T>();
-               if (c != null) return c;
-            }
-         }
-         return default(T);
       }
 
       public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }

@@ -5,46 +5,25 @@ using System.Globalization;
 namespace UnityEngine {
    public static class Mathf {
       public const float PI = (float)Math.PI;
-      public const float Infinity = float.PositiveInfinity;
-      public const float NegativeInfinity = float.NegativeInfinity;
       public const float Deg2Rad = PI / 180f;
       public const float Rad2Deg = 180f / PI;
       public static readonly float Epsilon = float.Epsilon;
 
       public static float Abs(float f) { return Math.Abs(f); }
-      public static int Abs(int i) { return Math.Abs(i); }
       public static float Min(float a, float b) { return a < b ? a : b; }
-      public static int Min(int a, int b) { return a < b ? a : b; }
       public static float Max(float a, float b) { return a > b ? a : b; }
-      public static int Max(int a, int b) { return a > b ? a : b; }
       public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-      public static float Sin(float f) { return (float)Math.Sin(f); }
-      public static float Cos(float f) { return (float)Math.Cos(f); }
-      public static float Tan(float f) { return (float)Math.Tan(f); }
       public static float Acos(float f) { return (float)Math.Acos(f); }
-      public static float Asin(float f) { return (float)Math.Asin(f); }
-      public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-      public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-      public static float Floor(float f) { return (float)Math.Floor(f); }
-      public static float Ceil(float f) { return (float)Math.Ceiling(f); }
       public static float Round(float f) { return (float)Math.Round(f); }
-      public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-      public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
       public static int RoundToInt(float f) { return (int)Math.Round(f); }
       public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
       public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
       public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
       public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
       public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-      public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
       public static float MoveTowards(float current, float target, float maxDelta) {
          if (Abs(target - current) <= maxDelta) return target;
          return current + Sign(target - current) * maxDelta;
-      }
-      public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
-      public static float DeltaAngle(float current, float target) {
-         float d = Repeat(target - current, 360f);
-         return d > 180f ? d - 360f : d;
       }
       public static bool Approximately(float a, float b) {
          return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
@@ -58,23 +37,15 @@ namespace UnityEngine {
       public Vector2(float x, float y) { this.x = x; this.y = y; }
 
       public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-      public static Vector2 one { get { return new Vector2(1f, 1f); } }
-      public static Vector2 up { get { return new Vector2(0f, 1f); } }
-      public static Vector2 right { get { return new Vector2(1f, 0f); } }
 
       public float sqrMagnitude { get { return x * x + y * y; } }
       public float magnitude { get { return Mathf.Sqrt(sqrMagnitude); } }
-      public Vector2 normalized { get { float m = magnitude; return m > 1E-05f ? this / m : zero; } }
 
       public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
-      public static float Dot(Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
-      public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
 
       public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
       public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-      public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
       public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-      public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
       public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
       public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
       public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
@@ -93,7 +64,6 @@ namespace UnityEngine {
       public float z;
 
       public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-      public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
       public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
       public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
@@ -107,7 +77,6 @@ namespace UnityEngine {
       public float sqrMagnitude { get { return x * x + y * y + z * z; } }
       public float magnitude { get { return Mathf.Sqrt(sqrMagnitude); } }
       public Vector3 normalized { get { float m = magnitude; return m > 1E-05f ? this / m : zero; } }
-      public void Normalize() { this = normalized; }
 
       public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
       public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
@@ -122,13 +91,6 @@ namespace UnityEngine {
          if (m <= maxDistanceDelta || m == 0f) return target;
          return current + d / m * maxDistanceDelta;
       }
-      public static float Angle(Vector3 from, Vector3 to) {
-         float den = Mathf.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-         if (den < 1E-15f) return 0f;
-         return Mathf.Acos(Mathf.Clamp(Dot(from, to) / den, -1f, 1f)) * Mathf.Rad2Deg;
-      }
-      public static Vector3 ClampMagnitude(Vector3 v, float max) { return v.sqrMagnitude > max * max ? v.normalized * max : v; }
-      public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n) { return v - n * (Dot(v, n) / n.sqrMagnitude); }
 
       public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
       public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
@@ -182,8 +144,8 @@ namespace UnityEngine {
 
       public static Quaternion AngleAxis(float angle, Vector3 axis) {
          axis = axis.normalized;
-         float h = angle * Mathf.Deg2Rad * 0.5f, s = Mathf.Sin(h);
-         return new Quaternion(axis.x * s, axis.y * s, axis.z * s, Mathf.Cos(h));
+         float h = angle * Mathf.Deg2Rad * 0.5f, s = (float)Math.Sin(h);
+         return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(h));
       }
 
       // Unity applies z, then x, then y.
@@ -283,20 +245,11 @@ namespace UnityEngine {
       public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
       public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-      public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
       public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
       public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
       public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
-      public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
       public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
       public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
-      public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-      public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-      public static Color Lerp(Color x, Color y, float t) {
-         t = Mathf.Clamp01(t);
-         return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-      }
 
       public static bool operator ==(Color x, Color y) { return x.Equals(y); }
       public static bool operator !=(Color x, Color y) { return !x.Equals(y); }
@@ -309,7 +262,6 @@ namespace UnityEngine {
    public static class Random {
       static System.Random s_kRandom = new System.Random();
 
-      public static void InitState(int seed) { lock (s_kRandom) s_kRandom = new System.Random(seed); }
 
       // [0, 1], both ends included, as Unity's.
       public static float value { get { lock (s_kRandom) return s_kRandom.Next(0, 16777217) / 16777216f; } }

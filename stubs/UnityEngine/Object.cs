@@ -34,32 +34,25 @@ namespace UnityEngine {
       public static void Destroy(Object obj) { Destroy(obj, 0f); }
       public static void Destroy(Object obj, float t) {
          if (obj is Transform) {
-            Debug.LogError("Destroying the transform component is not allowed.");
+            RefuseTransform(obj);
             return;
          }
          if (!IsNull(obj)) Engine.s_kPendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
       }
       public static void DestroyImmediate(Object obj) {
          if (obj is Transform) {
-            Debug.LogError("Destroying the transform component is not allowed.");
+            RefuseTransform(obj);
             return;
          }
          if (!IsNull(obj)) Engine.DestroyNow(obj);
       }
-      public static void DontDestroyOnLoad(Object target) { }
+      static void RefuseTransform(Object obj) {
+         Debug.LogError("Can't destroy Transform component of '" + obj.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead. Destroying the transform component is not allowed.");
+      }
 
       public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null, false, Vector3.zero, Quaternion.identity); }
       public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent, false, Vector3.zero, Quaternion.identity); }
-      public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object {
-         return (T)Cloner.Clone(original, parent, false, Vector3.zero, Quaternion.identity);
-      }
       public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Cloner.Clone(original, null, true, position, rotation); }
-      public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {
-         return (T)Cloner.Clone(original, parent, true, position, rotation);
-      }
-      public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false, Vector3.zero, Quaternion.identity); }
-      public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, parent, false, Vector3.zero, Quaternion.identity); }
-      public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Clone(original, null, true, position, rotation); }
 
       public static T[] FindObjectsOfType<T>() where T : Object {
          List<T> kResult = new List<T>();
@@ -71,10 +64,6 @@ namespace UnityEngine {
             }
          }
          return kResult.ToArray();
-      }
-      public static T FindObjectOfType<T>() where T : Object {
-         T[] a = FindObjectsOfType<T>();
-         return a.Length > 0 ? a[0] : null;
       }
    }
 

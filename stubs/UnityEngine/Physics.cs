@@ -5,11 +5,9 @@ namespace UnityEngine {
    public abstract class Collider : Component {
       public bool enabled { get; set; } = true;
       public bool isTrigger { get; set; }
-      public Rigidbody attachedRigidbody { get { return GetComponent<Rigidbody>(); } }
 
-      public abstract Vector3 ClosestPoint(Vector3 position);
-      internal abstract bool RayDistance(Vector3 origin, Vector3 dir, out float distance, out Vector3 normal);
-      internal bool Contains(Vector3 p) { return (ClosestPoint(p) - p).sqrMagnitude < 1E-10f; }
+      internal abstract Vector3 ClosestPoint(Vector3 position);
+      internal abstract bool RayDistance(Vector3 origin, Vector3 dir, out float distance);
    }
 
    public class SphereCollider : Collider {
@@ -21,20 +19,19 @@ namespace UnityEngine {
          get { Vector3 s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); }
       }
 
-      public override Vector3 ClosestPoint(Vector3 p) {
+      internal override Vector3 ClosestPoint(Vector3 p) {
          Vector3 c = WorldCenter, d = p - c;
          float r = WorldRadius;
          return d.sqrMagnitude <= r * r ? p : c + d.normalized * r;
       }
 
-      internal override bool RayDistance(Vector3 o, Vector3 dir, out float distance, out Vector3 normal) {
-         Vector3 c = WorldCenter, m = o - c;
+      // A ray starting inside misses, as in Unity.
+      internal override bool RayDistance(Vector3 o, Vector3 dir, out float distance) {
+         Vector3 m = o - WorldCenter;
          float r = WorldRadius, b = Vector3.Dot(m, dir), cc = m.sqrMagnitude - r * r, disc = b * b - cc;
          distance = 0f;
-         normal = Vector3.zero;
          if (cc <= 0f || b > 0f || disc < 0f) return false;
          distance = -b - Mathf.Sqrt(disc);
-         normal = (o + dir * distance - c).normalized;
          return true;
       }
    }
@@ -51,17 +48,15 @@ namespace UnityEngine {
          get { Vector3 s = Vector3.Scale(transform.lossyScale, size) * 0.5f; return new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)); }
       }
 
-      public override Vector3 ClosestPoint(Vector3 p) {
+      internal override Vector3 ClosestPoint(Vector3 p) {
          Vector3 a = Min, b = Max;
          return new Vector3(Mathf.Clamp(p.x, a.x, b.x), Mathf.Clamp(p.y, a.y, b.y), Mathf.Clamp(p.z, a.z, b.z));
       }
 
-      internal override bool RayDistance(Vector3 o, Vector3 dir, out float distance, out Vector3 normal) {
+      internal override bool RayDistance(Vector3 o, Vector3 dir, out float distance) {
          Vector3 a = Min, b = Max;
          float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
-         int iAxis = 0;
          distance = 0f;
-         normal = Vector3.zero;
          for (int i = 0; i < 3; i++) {
             float fO = i == 0 ? o.x : i == 1 ? o.y : o.z, fD = i == 0 ? dir.x : i == 1 ? dir.y : dir.z;
             float fA = i == 0 ? a.x : i == 1 ? a.y : a.z, fB = i == 0 ? b.x : i == 1 ? b.y : b.z;
@@ -71,28 +66,20 @@ namespace UnityEngine {
             }
             float t1 = (fA - fO) / fD, t2 = (fB - fO) / fD;
             if (t1 > t2) { float x = t1; t1 = t2; t2 = x; }
-            if (t1 > tMin) { tMin = t1; iAxis = i; }
+            if (t1 > tMin) tMin = t1;
             if (t2 < tMax) tMax = t2;
             if (tMin > tMax) return false;
          }
          if (tMin < 0f) return false;
          distance = tMin;
-         float s = -Mathf.Sign(iAxis == 0 ? dir.x : iAxis == 1 ? dir.y : dir.z);
-         normal = iAxis == 0 ? new Vector3(s, 0f, 0f) : iAxis == 1 ? new Vector3(0f, s, 0f) : new Vector3(0f, 0f, s);
          return true;
       }
    }
 
    public class Rigidbody : Component {
       public Vector3 velocity { get; set; }
-      public Vector3 angularVelocity { get; set; }
       public bool useGravity { get; set; } = true;
-      public bool isKinematic { get; set; }
-      public float mass { get; set; } = 1f;
       public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-      public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-      public void MovePosition(Vector3 p) { position = p; }
-      public void MoveRotation(Quaternion r) { rotation = r; }
    }
 
    public struct RaycastHit {
@@ -100,15 +87,11 @@ namespace UnityEngine {
 
       public Collider collider { get { return m_kCollider; } }
       public Transform transform { get { return m_kCollider == null ? null : m_kCollider.transform; } }
-      public Rigidbody rigidbody { get { return m_kCollider == null ? null : m_kCollider.attachedRigidbody; } }
       public Vector3 point { get; set; }
-      public Vector3 normal { get; set; }
       public float distance { get; set; }
    }
 
    public static class Physics {
-      public const int IgnoreRaycastLayer = 4;
-      public const int DefaultRaycastLayers = -5;
       public const int AllLayers = -1;
 
       internal static HashSet<(Collider, Collider)> s_kContacts = new HashSet<(Collider, Collider)>();
@@ -124,41 +107,22 @@ namespace UnityEngine {
          return k;
       }
 
-      public static bool Raycast(Vector3 origin, Vector3 direction) {
-         return Raycast(origin, direction, out RaycastHit h, float.PositiveInfinity, DefaultRaycastLayers);
-      }
-      public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) {
-         return Raycast(origin, direction, out RaycastHit h, maxDistance, DefaultRaycastLayers);
-      }
       public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) {
          return Raycast(origin, direction, out RaycastHit h, maxDistance, layerMask);
-      }
-      public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) {
-         return Raycast(origin, direction, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-      }
-      public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) {
-         return Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
-      }
-      public static bool Raycast(Ray ray, out RaycastHit hitInfo) {
-         return Raycast(ray.origin, ray.direction, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-      }
-      public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
-         return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, DefaultRaycastLayers);
       }
       public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) {
          return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
       }
 
-      // Like Unity, a collider that contains the ray's origin is not hit.
       public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) {
          hitInfo = new RaycastHit();
          Vector3 dir = direction.normalized;
          if (dir == Vector3.zero) return false;
          bool bHit = false;
          foreach (Collider c in Colliders(layerMask)) {
-            if (c.RayDistance(origin, dir, out float d, out Vector3 n) && d <= maxDistance && (!bHit || d < hitInfo.distance)) {
+            if (c.RayDistance(origin, dir, out float d) && d <= maxDistance && (!bHit || d < hitInfo.distance)) {
                bHit = true;
-               hitInfo = new RaycastHit { m_kCollider = c, point = origin + dir * d, normal = n, distance = d };
+               hitInfo = new RaycastHit { m_kCollider = c, point = origin + dir * d, distance = d };
             }
          }
          return bHit;

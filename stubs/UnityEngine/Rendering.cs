@@ -4,24 +4,18 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
    public class Texture : Object { }
-   public class Texture2D : Texture { }
    public class Sprite : Object { }
    public class RuntimeAnimatorController : Object { }
 
    public class Material : Object {
       public Material() { }
-      public Material(Material source) { color = source.color; name = source.name; }
       public Color color { get; set; } = Color.white;
-      public Texture mainTexture { get; set; }
    }
 
    public sealed class MaterialPropertyBlock {
       [NonSerialized] Dictionary<string, object> m_kValues = new Dictionary<string, object>();
       public void SetFloat(string name, float value) { m_kValues[name] = value; }
       public void SetColor(string name, Color value) { m_kValues[name] = value; }
-      public float GetFloat(string name) { return m_kValues.TryGetValue(name, out object v) && v is float f ? f : 0f; }
-      public Color GetColor(string name) { return m_kValues.TryGetValue(name, out object v) && v is Color c ? c : new Color(0f, 0f, 0f, 0f); }
-      public void Clear() { m_kValues.Clear(); }
    }
 
    public enum SkinQuality { Auto, Bone1, Bone2, Bone4 }
@@ -31,7 +25,6 @@ namespace UnityEngine {
       MaterialPropertyBlock m_kBlock;
 
       public bool enabled { get; set; } = true;
-      public Material sharedMaterial { get { return m_kMaterial; } set { m_kMaterial = value; } }
       public Material material {
          get {
             if (m_kMaterial == null) m_kMaterial = new Material();
@@ -40,7 +33,6 @@ namespace UnityEngine {
          set { m_kMaterial = value; }
       }
       public void SetPropertyBlock(MaterialPropertyBlock properties) { m_kBlock = properties; }
-      public void GetPropertyBlock(MaterialPropertyBlock dest) { }
    }
 
    public class MeshRenderer : Renderer { }
@@ -66,54 +58,35 @@ namespace UnityEngine {
       public string name { get; set; }
       public float length { get { return clip.length; } }
       public float time { get; set; }
-      public float speed { get; set; } = 1f;
-      public bool enabled { get; set; }
-      public float weight { get; set; }
-      public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
    }
 
    public sealed class Animation : Behaviour {
       [NonSerialized] Dictionary<string, AnimationState> m_kStates = new Dictionary<string, AnimationState>();
       [NonSerialized] AnimationState m_kPlaying;
-      List<AnimationClip> m_kClips = new List<AnimationClip>();
 
       public AnimationClip clip { get; set; }
-      public bool playAutomatically { get; set; } = true;
 
       // Stand-in: every name has a state; its clip is the named clip, else a blank one of that name.
       public AnimationState this[string name] {
          get {
             if (!m_kStates.TryGetValue(name, out AnimationState s)) {
-               AnimationClip c = GetClip(name);
-               if (c == null) {
-                  c = new AnimationClip();
-                  c.name = name;
-               }
+               AnimationClip c = new AnimationClip();
+               c.name = name;
                s = new AnimationState { clip = c, name = name };
                m_kStates[name] = s;
             }
+            if (clip != null && clip.name == name) s.clip = clip;
             return s;
          }
       }
 
-      public void AddClip(AnimationClip clip, string newName) {
-         m_kClips.Add(clip);
-         m_kStates.Remove(newName);
-      }
-      public AnimationClip GetClip(string name) {
-         if (clip != null && clip.name == name) return clip;
-         return m_kClips.Find(c => c != null && c.name == name);
-      }
-
       public bool isPlaying { get { return m_kPlaying != null && Time.time - m_kPlaying.m_fStart < m_kPlaying.length; } }
-      public bool IsPlaying(string name) { return isPlaying && m_kPlaying.name == name; }
 
       public bool Play() { return clip != null && Play(clip.name); }
       public bool Play(string animation) {
          m_kPlaying = this[animation];
          m_kPlaying.m_fStart = Time.time;
          m_kPlaying.time = 0f;
-         m_kPlaying.enabled = true;
          return true;
       }
       public void Rewind() {
@@ -122,12 +95,8 @@ namespace UnityEngine {
             s.m_fStart = Time.time;
          }
       }
-      public void Rewind(string name) { this[name].time = 0f; this[name].m_fStart = Time.time; }
       public void Sample() { }
-      public void Stop() {
-         if (m_kPlaying != null) m_kPlaying.enabled = false;
-         m_kPlaying = null;
-      }
+      public void Stop() { m_kPlaying = null; }
    }
 
    public class Animator : Behaviour {
@@ -144,33 +113,19 @@ namespace UnityEngine {
       }
 
       public void SetBool(string name, bool value) { m_kParameters[StringToHash(name)] = value; }
-      public bool GetBool(string name) { return m_kParameters.TryGetValue(StringToHash(name), out object v) && v is bool b && b; }
-      public void SetFloat(string name, float value) { m_kParameters[StringToHash(name)] = value; }
-      public void SetInteger(string name, int value) { m_kParameters[StringToHash(name)] = value; }
-      public void SetTrigger(string name) { m_kParameters[StringToHash(name)] = true; }
-      public void ResetTrigger(string name) { m_kParameters.Remove(StringToHash(name)); }
 
       public void Play(string stateName) { Play(StringToHash(stateName), -1, float.NegativeInfinity); }
-      public void Play(string stateName, int layer) { Play(StringToHash(stateName), layer, float.NegativeInfinity); }
       public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }
-      public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-      public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
       public void Play(int stateNameHash, int layer, float normalizedTime) { currentStateHash = stateNameHash; }
       public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName); }
-      public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Play(stateName, layer); }
       public void Update(float deltaTime) { }
-      public void Rebind() { }
    }
 
    public sealed class ParticleSystem : Component {
       public bool isPlaying { get; private set; }
-      public bool isStopped { get { return !isPlaying; } }
       public void Play() { isPlaying = true; }
-      public void Play(bool withChildren) { isPlaying = true; }
       public void Stop() { isPlaying = false; }
-      public void Stop(bool withChildren) { isPlaying = false; }
       public void Clear() { }
-      public void Clear(bool withChildren) { }
    }
 
    public sealed class AudioClip : Object {
@@ -187,7 +142,6 @@ namespace UnityEngine {
       public float pitch { get; set; } = 1f;
       public bool loop { get; set; }
       public bool mute { get; set; }
-      public bool playOnAwake { get; set; } = true;
       public bool isPlaying { get { return m_bPlaying && clip != null && (loop || Time.unscaledTime - m_fStart < clip.length); } }
 
       public void Play() {
@@ -195,7 +149,6 @@ namespace UnityEngine {
          m_fStart = Time.unscaledTime;
       }
       public void Stop() { m_bPlaying = false; }
-      public void Pause() { m_bPlaying = false; }
       public void PlayOneShot(AudioClip clip) { }
       public void PlayOneShot(AudioClip clip, float volumeScale) { }
    }
@@ -203,17 +156,6 @@ namespace UnityEngine {
    // Stand-in: a fixed mapping that ignores the camera's transform. World x = (screenX - 640) / 20,
    // world z = (screenY - 360) / 20; rays start at height 50 and point straight down.
    public class Camera : Behaviour {
-      public static Camera main {
-         get {
-            foreach (Camera c in FindObjectsOfType<Camera>()) {
-               if (c.enabled) return c;
-            }
-            return null;
-         }
-      }
-
-      public float fieldOfView { get; set; } = 60f;
-
       public Ray ScreenPointToRay(Vector3 pos) {
          return new Ray(new Vector3((pos.x - 640f) / 20f, 50f, (pos.y - 360f) / 20f), Vector3.down);
       }

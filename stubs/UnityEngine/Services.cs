@@ -1,14 +1,12 @@
 // Part of the stand-in for the Unity engine: Time, Input, Screen, Application, Debug, PlayerPrefs, Resources, enums and attributes.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text;
 
 namespace UnityEngine {
    public static class Time {
-      static readonly Stopwatch s_kClock = Stopwatch.StartNew();
 
       public static float time { get; private set; }
       public static float deltaTime { get; private set; }
@@ -16,8 +14,6 @@ namespace UnityEngine {
       public static float unscaledDeltaTime { get; private set; }
       public static float timeScale { get; set; } = 1f;
       public static int frameCount { get; private set; }
-      public static float fixedDeltaTime { get; set; } = 0.02f;
-      public static float realtimeSinceStartup { get { return (float)s_kClock.Elapsed.TotalSeconds; } }
 
       internal static void Advance(float dt) {
          frameCount++;
@@ -52,8 +48,6 @@ namespace UnityEngine {
       public static bool GetMouseButtonDown(int button) { return s_bDown[button]; }
       public static bool GetMouseButtonUp(int button) { return s_bUp[button]; }
       public static bool GetKeyDown(KeyCode key) { return s_kKeysDown.Contains(key); }
-      public static bool GetKey(KeyCode key) { return s_kKeysDown.Contains(key); }
-      public static int touchCount { get { return 0; } }
 
       // Stand-in only: set by the start (or a test) between frames.
       public static void SetMousePosition(Vector3 position) { s_kMousePosition = position; }
@@ -86,7 +80,6 @@ namespace UnityEngine {
    public static class Screen {
       public static int width { get { return 1280; } }
       public static int height { get { return 720; } }
-      public static float dpi { get { return 160f; } }
       public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
    }
 
@@ -94,7 +87,6 @@ namespace UnityEngine {
 
    public static class Application {
       public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-      public static bool isPlaying { get { return true; } }
       public static void Quit() { Engine.QuitRequested = true; }
    }
 
@@ -113,26 +105,14 @@ namespace UnityEngine {
          }
       }
 
-      public static bool isDebugBuild { get { return true; } }
       public static void Log(object message) { Write("", message); }
-      public static void Log(object message, Object context) { Write("", message); }
-      public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
       public static void LogWarning(object message) { lock (s_kLock) WarningCount++; Write("Warning: ", message); }
-      public static void LogWarning(object message, Object context) { LogWarning(message); }
       public static void LogError(object message) { lock (s_kLock) ErrorCount++; Write("Error: ", message); }
-      public static void LogError(object message, Object context) { LogError(message); }
-      public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
       public static void LogException(Exception exception) {
          lock (s_kLock) ErrorCount++;
          Write("Exception: ", exception);
       }
-      public static void LogException(Exception exception, Object context) { LogException(exception); }
-      public static void DrawRay(Vector3 start, Vector3 dir) { }
-      public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
       public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-      public static void DrawLine(Vector3 start, Vector3 end) { }
-      public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-      public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
    }
 
    // Kept in a text file, one "<s|i|f> <key> <value>" a line (tab-separated, with \\, \t, \n, \r escaped).
@@ -230,38 +210,4 @@ namespace UnityEngine {
          m_Type2 = requiredComponent3;
       }
    }
-
-   [AttributeUsage(AttributeTargets.Field)]
-   public sealed class HideInInspector : Attribute { }
-
-   [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-   public class HeaderAttribute : Attribute {
-      public readonly string header;
-      public HeaderAttribute(string header) { this.header = header; }
-   }
-
-   [AttributeUsage(AttributeTargets.Field)]
-   public class TooltipAttribute : Attribute {
-      public readonly string tooltip;
-      public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
-   }
-
-   [AttributeUsage(AttributeTargets.Field)]
-   public class RangeAttribute : Attribute {
-      public readonly float min, max;
-      public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
-   }
-
-   [AttributeUsage(AttributeTargets.Field)]
-   public class TextAreaAttribute : Attribute { }
-
-   [AttributeUsage(AttributeTargets.Class)]
-   public sealed class CreateAssetMenuAttribute : Attribute {
-      public string menuName { get; set; }
-      public string fileName { get; set; }
-      public int order { get; set; }
-   }
-
-   [AttributeUsage(AttributeTargets.Class)]
-   public sealed class DisallowMultipleComponent : Attribute { }
 }

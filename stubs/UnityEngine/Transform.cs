@@ -25,8 +25,6 @@ namespace UnityEngine {
       public Vector3 lossyScale { get { return m_kParent == null ? m_kLocalScale : Vector3.Scale(m_kParent.lossyScale, m_kLocalScale); } }
 
       public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-      public Vector3 right { get { return rotation * Vector3.right; } }
-      public Vector3 up { get { return rotation * Vector3.up; } }
 
       public Vector3 TransformPoint(Vector3 p) {
          Vector3 v = m_kLocalPosition + m_kLocalRotation * Vector3.Scale(m_kLocalScale, p);
@@ -37,22 +35,17 @@ namespace UnityEngine {
          Vector3 v = Quaternion.Inverse(m_kLocalRotation) * (p - m_kLocalPosition);
          return new Vector3(Div(v.x, m_kLocalScale.x), Div(v.y, m_kLocalScale.y), Div(v.z, m_kLocalScale.z));
       }
-      public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-      public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
       static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
-      public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-      public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
       public void LookAt(Vector3 worldPosition, Vector3 worldUp) {
          Vector3 d = worldPosition - position;
          if (d.sqrMagnitude > 1E-10f) rotation = Quaternion.LookRotation(d, worldUp);
       }
 
       public Transform parent { get { return m_kParent; } set { SetParent(value, true); } }
-      public Transform root { get { Transform t = this; while (t.m_kParent != null) t = t.m_kParent; return t; } }
 
-      public void SetParent(Transform p) { SetParent(p, true); }
-      public void SetParent(Transform p, bool worldPositionStays) {
+      // Unity's parent setter keeps the world position, rotation and scale.
+      internal void SetParent(Transform p, bool worldPositionStays) {
          if (ReferenceEquals(p, m_kParent)) return;
          Vector3 kPos = position;
          Quaternion kRot = rotation;
@@ -75,20 +68,6 @@ namespace UnityEngine {
 
       public int childCount { get { return m_kChildren.Count; } }
       public Transform GetChild(int index) { return m_kChildren[index]; }
-      public int GetSiblingIndex() { return m_kParent == null ? 0 : m_kParent.m_kChildren.IndexOf(this); }
-      public void SetSiblingIndex(int index) {
-         if (m_kParent == null) return;
-         m_kParent.m_kChildren.Remove(this);
-         m_kParent.m_kChildren.Insert(Mathf.Clamp(index, 0, m_kParent.m_kChildren.Count), this);
-      }
-      public void SetAsFirstSibling() { SetSiblingIndex(0); }
-      public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-      public bool IsChildOf(Transform p) {
-         for (Transform t = this; t != null; t = t.m_kParent) {
-            if (ReferenceEquals(t, p)) return true;
-         }
-         return false;
-      }
 
       public Transform Find(string n) {
          Transform t = this;
@@ -124,8 +103,5 @@ namespace UnityEngine {
    public sealed class RectTransform : Transform {
       public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
       public Vector2 anchoredPosition { get; set; }
-      public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-      public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-      public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
    }
 }

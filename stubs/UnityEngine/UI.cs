@@ -11,7 +11,6 @@ namespace UnityEngine.UI {
 
    public class Text : MaskableGraphic {
       public virtual string text { get; set; } = "";
-      public int fontSize { get; set; } = 14;
    }
 
    public class Image : MaskableGraphic {
@@ -22,8 +21,7 @@ namespace UnityEngine.UI {
 
    public class Selectable : UIBehaviour {
       public bool interactable { get; set; } = true;
-      public bool IsInteractable() { return interactable; }
-      public virtual void Select() { EventSystem.current.SetSelectedGameObject(gameObject); }
+      public virtual void Select() { }
    }
 
    public class Button : Selectable {
@@ -35,11 +33,9 @@ namespace UnityEngine.UI {
 
    public class InputField : Selectable {
       public string text { get; set; } = "";
-      public int characterLimit { get; set; }
    }
 
    public class ScrollRect : UIBehaviour {
-      public RectTransform content { get; set; }
       public float verticalNormalizedPosition { get; set; }
       public float horizontalNormalizedPosition { get; set; }
    }

@@ -114,17 +114,22 @@ namespace GooglePlayGames
             if (!IsAuthenticated())
             {
                 Debug.Log("Play Games: not signed in");
-                return;
             }
-
-            List<string> kUnlocked = UnlockedAchievements;
-            string strList = "Play Games achievements (" + kUnlocked.Count + "/" + Achievements.Length + " unlocked):";
-            foreach (string strId in Achievements)
+            else
             {
-                strList += "\n" + (kUnlocked.Contains(strId) ? "[x] " : "[ ] ") + strId;
+                List<string> kUnlocked = UnlockedAchievements;
+                string strList = "Play Games achievements (" + kUnlocked.Count + "/" + Achievements.Length + " unlocked):";
+                foreach (string strId in Achievements)
+                {
+                    strList += "\n" + (kUnlocked.Contains(strId) ? "[x] " : "[ ] ") + strId;
+                }
+
+                Debug.Log(strList);
             }
 
-            Debug.Log(strList);
+            // The screen is native: the player pauses while it shows and resumes when it closes.
+            Engine.ApplicationPause(true);
+            Engine.ApplicationPause(false);
         }
     }
 }
