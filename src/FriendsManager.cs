@@ -44,7 +44,8 @@ public class FriendsManager : MonoBehaviour
             }
         }
 
-        if (m_kMatchRequests.Count > 0 && !GameManager.Instance.IsAnyOverlayOpen() && !GameManager.Instance.ThePlayer.IsPlaying)
+        // A request waits for its requester's status, so the popup can name him.
+        if (m_kMatchRequests.Count > 0 && m_kMatchRequests[0].Nickname != "none" && !GameManager.Instance.IsAnyOverlayOpen() && !GameManager.Instance.ThePlayer.IsPlaying)
         {
             FriendData pRequester = m_kMatchRequests[0];
             m_kMatchRequests.RemoveAt(0);

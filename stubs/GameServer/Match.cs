@@ -351,7 +351,7 @@ namespace GameServer
             int speed = h.Dead || On(h, Fx.Frozen) || On(h, Fx.Stunned) || On(h, Fx.Rooted) ? 0 : On(h, Fx.Blazing) ? 6 : On(h, Fx.Slow) ? 2 : 4;
             string cc = "" + b(Fx.Frozen) + b(Fx.Stunned) + b(Fx.Poly) + b(Fx.Silenced) + b(Fx.Rooted) + b(Fx.Feared) + b(Fx.Invisible) + Math.Min(9, h.Charges);
             string buffs = "" + b(Fx.Blazing) + b(Fx.Thunder) + b(Fx.Incinerate) + b(Fx.IceBarrier) + b(Fx.HolyShield);
-            int respawn = h.Dead ? Math.Max(0, (int)Math.Ceiling(h.RespawnAt - Now)) : 0;
+            int respawn = h.Dead ? Math.Max(0, (int)Math.Floor(h.RespawnAt - Now)) : 0;   // whole seconds left: the client adds 1
             return "w" + h.Id + "_" + cc + "_" + buffs + "_" + (h.Dead ? 0 : Math.Max(1, h.Hp)) + "_" + h.MaxHp + "_" + h.Mana
                 + "_" + speed + "_" + respawn + "_" + (On(h, Fx.MagicBarrier) ? h.Absorb : 0);
         }

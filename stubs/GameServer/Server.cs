@@ -35,6 +35,8 @@
 //   FRIEND_MATCH_REQUEST to a friend who is offline, unknown or playing answers {Q<id>_<token>} to the requester.
 // - SPIN_AND_WIN prizes: 25, 50 or 100 gold, or one XP, health or power potion, as text ("50 gold", "1 xp potion").
 //   VALIDATE_PURCHASE always answers -1 (failed): no store can confirm a purchase here.
+// - FREE_GOLD, QUEST_COMPLETE and QUEST_SPECIAL_REWARD are not followed by UPDATE_PLAYER_DATA: the client's coin
+//   feedback credits that gold itself (UIGoldFeedback), so a new total would be counted twice.
 // - Quests: three drawn from quests.json (q00 only if there are too few others), renewed every QuestRefreshSeconds.
 //   Progress after each match, by the quest's id, title and description: "kill"/"defeat" counts kills,
 //   "flag"/"capture" flag captures, "win"/"victor" won matches, anything else matches played; a quest naming a mode
@@ -514,8 +516,7 @@ namespace GameServer
             q.Status = 2;
             p.Gold += info.Gold;
             p.QuestPoints = Math.Min(S.QuestSpecialRewardPoints, p.QuestPoints + info.Points);
-            Send(c, "S" + c.Id + "_" + questId);
-            SendPlayerData(c);
+            Send(c, "S" + c.Id + "_" + questId);   // no player data: the client's coins credit the gold
         }
 
         void QuestSpecialReward(Conn c)
@@ -527,9 +528,7 @@ namespace GameServer
                 p.Gold += S.QuestSpecialRewardAmount;
                 p.QuestPoints = 0;
             }
-            Send(c, "U" + c.Id + "_" + (ok ? 1 : 0));
-            if (ok)
-                SendPlayerData(c);
+            Send(c, "U" + c.Id + "_" + (ok ? 1 : 0));   // no player data: the client's coins credit the gold
         }
 
         /// <summary>After a match: counts the quests the match advances (see the rules at the top).</summary>
@@ -642,8 +641,7 @@ namespace GameServer
             }
             p.Gold += S.FreeGoldAmount;
             p.FreeGoldNext = now.AddSeconds(S.FreeGoldSeconds);
-            Send(c, "I" + c.Id + "_" + S.FreeGoldAmount + "_" + Secs(p.FreeGoldNext));
-            SendPlayerData(c);
+            Send(c, "I" + c.Id + "_" + S.FreeGoldAmount + "_" + Secs(p.FreeGoldNext));   // no player data: the client's coins credit the gold
         }
 
         void GoogleToken(Conn c, string googleId)
