@@ -3306,6 +3306,11 @@ public class GameManager : MonoBehaviour {
    }
 
    public void ShowUnlockedPotions() {
+      // Shown over the main menu: a call before it is up waits for the menu's own refresh.
+      if (!MainMenu.gameObject.activeSelf) {
+         return;
+      }
+
       PlayerPrefs.SetInt("UnlockedPotionsShown", 1);
       PlayerPrefs.Save();
 

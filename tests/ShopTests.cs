@@ -50,6 +50,29 @@ public class ShopTests
         }
     }
 
+    // J22: the unlocked potions are announced once, over the main menu; a potion chosen for a match is used by it.
+    [Fact]
+    public void J22_UnlockedPotionsAreAnnouncedOnceAndAChosenPotionIsUsed()
+    {
+        using (Play p = new Play())
+        {
+            p.Login();
+            Settle(p, "+UnlockedPotions");
+            p.Do("click UnlockedUI OnDismissClick");
+            OpenShop(p);
+            p.Do("click ShopItem_7 OnShopItemClick");
+            Settle(p, "PotHpCounterText=1");
+            p.Do("click ShopPanel OnCloseClick");
+            p.Do("click MainMenu OnPlayClick");
+            p.Wait(0.5);                                   // a potion owned is chosen by default
+            p.StartMatch("PRACTICE");
+            Assert.Equal(0, p.Record().PotHp);
+            p.Do("click GameHUD LeaveMatchClick");
+            Assert.True(p.Until(p.InMainMenu));
+            Assert.False(Shows(p, "+UnlockedPotions"));
+        }
+    }
+
     [Fact]
     public void J21_UpgradingASkillRaisesItsLevelAndChargesGold()
     {
