@@ -207,7 +207,7 @@ public class LoginTests
             if (bBanned)
                 Assert.Contains("UserIdBannedText=" + GameManager.UDID, strScreen);
             Assert.False(p.Game.IsConnected());
-            Assert.Single(p.Log.Split('\n').Where(s => s.StartsWith("Connecting to")));
+            Assert.Single(p.Log.Split('\n'), s => s.StartsWith("Connecting to"));
         }
     }
 

@@ -16,7 +16,7 @@ public class ProtocolTests
         + "_1$1$1$1$1_2$2$2$2$2_3$3$3$3$3_4$4$4$4$4_5$5$5$5$5_100_5_5_q01=0=0-q02=0=0-q03=0=0}";
 
     /// <summary>The game logs in (wizard button) on the test's own server as client 5 with exact packets.</summary>
-    public static void LogIn(Play p, Peer kServer, string strConfirm = CONFIRM, string strData = DATA)
+    internal static void LogIn(Play p, Peer kServer, string strConfirm = CONFIRM, string strData = DATA)
     {
         p.Do("click GameManager OnFrostWizardClick");
         Assert.True(kServer.Accept(p), "the game did not connect");
