@@ -3306,8 +3306,8 @@ public class GameManager : MonoBehaviour {
    }
 
    public void ShowUnlockedPotions() {
-      // Shown over the main menu: a call before it is up waits for the menu's own refresh.
-      if (!MainMenu.gameObject.activeSelf) {
+      // Shown over the main menu once the player's data is in: an earlier call waits for the menu's own refresh.
+      if (!playerDataReceived || !MainMenu.gameObject.activeSelf) {
          return;
       }
 

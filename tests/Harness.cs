@@ -77,6 +77,8 @@ public sealed class Play : IDisposable
     {
         Do("click GameManager " + strClassClick);
         Assert.True(Until(InMainMenu), "main menu not reached:\n" + Show());
+        if (Until(() => Game.UnlockedUI.gameObject.activeSelf, 0.2))
+            Do("click UnlockedUI OnDismissClick");      // the potions unlocked are announced at the first login
     }
 
     public void StartMatch(string strMode)

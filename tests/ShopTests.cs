@@ -56,7 +56,7 @@ public class ShopTests
     {
         using (Play p = new Play())
         {
-            p.Login();
+            p.Do("click GameManager OnFrostWizardClick");
             Settle(p, "+UnlockedPotions");
             p.Do("click UnlockedUI OnDismissClick");
             OpenShop(p);
