@@ -5,10 +5,12 @@ public class Flag : MonoBehaviour
 {
     void OnTriggerEnter(Collider kCollider)
     {
-        // Only the local player ("TheHero") reports the pick-up; the server validates it.
-        if (kCollider.name.Contains("TheHero"))
+        // The local player ("TheHero") reports the pick-up, and so does a bot, which every client
+        // runs; the server validates it.
+        Hero pHero = kCollider.name.Contains("TheHero") ? GameManager.Instance.ThePlayer : kCollider.GetComponent<Hero>();
+        if (pHero != null && (pHero == GameManager.Instance.ThePlayer || pHero.IsBot))
         {
-            GameManager.Instance.SendFlagTaken(GameManager.Instance.ThePlayer.HeroID);
+            GameManager.Instance.SendFlagTaken(pHero.HeroID);
         }
     }
 }

@@ -7,17 +7,17 @@ public class FlagBase : MonoBehaviour
 
     void OnTriggerEnter(Collider kCollider)
     {
-        // The local player ("TheHero") reports a capture on reaching its own team's base with the
-        // flag; the server validates it.
-        if (!kCollider.name.Contains("TheHero"))
+        // The local player ("TheHero"), or a bot, which every client runs, reports a capture on
+        // reaching its own team's base with the flag; the server validates it.
+        Hero pHero = kCollider.name.Contains("TheHero") ? GameManager.Instance.ThePlayer : kCollider.GetComponent<Hero>();
+        if (pHero == null || (pHero != GameManager.Instance.ThePlayer && !pHero.IsBot))
         {
             return;
         }
 
-        Hero pPlayer = GameManager.Instance.ThePlayer;
-        if (pPlayer.HasFlag && pPlayer.GetTeam() == Team)
+        if (pHero.HasFlag && pHero.GetTeam() == Team)
         {
-            GameManager.Instance.SendFlagCaptured(pPlayer.HeroID);
+            GameManager.Instance.SendFlagCaptured(pHero.HeroID);
         }
     }
 }

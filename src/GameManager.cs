@@ -3353,7 +3353,7 @@ public class GameManager : MonoBehaviour {
       }
 
       List<Hero> pOpponents = new List<Hero>();
-      if (Instance.ThePlayer.GetTeam() != pHero.GetTeam()) {
+      if (Hero.IsEnemyOf(pHero, Instance.ThePlayer) && Instance.ThePlayer != pHero) {
          pOpponents.Add(Instance.ThePlayer);
       }
 
@@ -3368,7 +3368,7 @@ public class GameManager : MonoBehaviour {
             continue;
          }
 
-         if (pHero.GetTeam() != hero.GetTeam()) {
+         if (Hero.IsEnemyOf(pHero, hero) && hero != pHero) {
             Debug.LogError(pHero.Nickname + "target chosen >>>>>>>>>>>>> " + hero.Nickname);
             pOpponents.Add(hero);
          }

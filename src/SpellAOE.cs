@@ -87,10 +87,10 @@ public class SpellAOE : MonoBehaviour {
 	void CheckHits(Hero pCaster, float fRadius)
 	{
 		Vector3 targetPosition = pCaster.transform.position;
-		// Skillshot spells centre the sphere on the aimed skillshot position.
+		// Skillshot spells centre the sphere on the area itself, placed at the caster's aimed point.
 		// forceLocalPositionsForCheck keeps it on the caster.
 		if (!m_forceLocalPositionsForCheck && GameManager.Instance.GetSkill(m_eSkillType).SkillshotType != Skill.SkillShotTypes.None) {
-			targetPosition = GameManager.Instance.GetSkillShotPosition ();
+			targetPosition = transform.position;
 		}
 	
 

@@ -151,7 +151,7 @@ public class UIGameResults : MonoBehaviour
 
         CollectButton.SetActive(false);
 
-        int iClassLevel = GameManager.Instance.GetCurrentHeroClassData().Level;
+        int iClassLevel = m_iOldLevel;
         int iCurrentHp = GameManager.PLAYERS_BASE_HP + (iClassLevel * GameManager.HP_PER_LEVEL);
         // Power shown is POWER_PER_LEVEL times level plus a base of 18. The same formula is used
         // in SetResults.

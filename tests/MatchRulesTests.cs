@@ -79,6 +79,24 @@ public class MatchRulesTests
     }
 
     [Fact]
+    public void ABotWithoutTeamsTargetsThePlayerAndItsChargeHitsWhereItLands()
+    {
+        using (Peer pServer = Peer.Listen())
+        using (Play p = new Play(bServer: false))
+        {
+            Login(p, pServer);
+            StartMatch(p, pServer, "Me$7$0$-1$0$3|Bot$1001$1$-1$1$-1|");
+            pServer.Send("{w7" + FULL);
+            pServer.Send("{w1001" + FULL);
+            Assert.StartsWith("{M7_1001_7_", pServer.Next('M', 3, p));   // BOT_RANGE to the player, its only opponent
+            // UNSTABLE_CHARGE of the bot (bxx): it lands beside the player, far from the player's aim (never set)
+            int iCharge = (int)Skill.SkillTypes.UNSTABLE_CHARGE;
+            pServer.Send("{u7_1001_1_" + iCharge + "_bxx_0_7_7_1_0}");
+            Assert.Equal("{v7_1001_7_" + iCharge + "}", pServer.Next('v', 2, p));
+        }
+    }
+
+    [Fact]
     public void FailedEndCastStopsOnlyTheCastersCast()
     {
         using (Peer pServer = Peer.Listen())

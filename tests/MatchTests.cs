@@ -3,6 +3,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -289,7 +290,7 @@ public class MatchTests
     [Fact]
     public void J17_TheCentreFlagCarriedToTheOwnBaseScoresAPip()
     {
-        using (Play p = new Play(Quiet()))
+        using (Play p = new Play(Quiet(s => s.FlagRespawnSeconds = 1)))
         {
             p.Login();
             p.StartMatch("WARSONG");
@@ -302,6 +303,12 @@ public class MatchTests
             Assert.True(Walk(p, -12, 0, () => p.Show().Contains("ScoreCounterPlayer: +One |")), "no capture:\n" + p.Show());
             Assert.Contains("captured the flag!", p.Show());
             Assert.False(pMe.HasFlag);
+            // a bot on the flag takes it, and its AI carries it to its own base and scores
+            Hero pMate = Object.FindObjectsOfType<Hero>().First(h => h.IsBot && h.GetTeam() == pMe.GetTeam());
+            Assert.True(p.Until(() => p.Game.CenterFlag.activeSelf, 3), "the flag is not back");
+            pMate.transform.position = p.Game.CenterFlag.transform.position;
+            Assert.True(p.Until(() => pMate.HasFlag, 3), "the bot did not take the flag");
+            Assert.True(p.Until(() => p.Show().Contains("ScoreCounterPlayer: +One | +Two |"), 20), "no capture by the bot:\n" + p.Show());
         }
     }
 
@@ -321,7 +328,7 @@ public class MatchTests
     [Fact]
     public void J19_TheResultsShowTheRewardsAndTheMenuThenMatchesTheServer()
     {
-        using (Play p = new Play(Quiet(s => s.MatchSeconds = 6)))
+        using (Play p = new Play(Quiet(s => { s.MatchSeconds = 6; s.XpDraw = 50; })))   // the draw's XP makes the wizard level 2
         {
             p.Login();
             p.StartMatch("DUEL");
@@ -329,13 +336,15 @@ public class MatchTests
             string strScreen = p.Show();
             Assert.Contains("+Draw", strScreen);
             Assert.Contains("GoldRewardText=+10", strScreen);
-            Assert.Contains("XpRewardText=+25 xp", strScreen);
-            Assert.True(p.Until(() => p.Show().Contains("+CollectButton"), 5), p.Show());
+            Assert.Contains("XpRewardText=+50 xp", strScreen);
+            Assert.True(p.Until(() => p.Show().Contains("+CollectButton"), 8), p.Show());
+            string strStats = Regex.Match(p.Show(), "HpStatText=\\d+ \\| PowStatText=\\d+").Value;
             p.Do("click GameResultsMenu OnLeaveClick");
             PlayerRecord r = p.Record();
             Assert.Equal(105, r.Gold);
             Assert.True(p.Until(() => p.InMainMenu() && p.Show().Contains("GoldText=" + r.Gold + " "), 8), p.Show());
             Assert.Contains("ExpText=" + r.Xp[1] + "/" + r.Level[1] * 50 + " ", p.Show());
+            Assert.Contains(strStats.Replace("HpStat", "ClassHp").Replace("PowStat", "ClassPower"), p.Show());   // the new level's stats
         }
     }
 }

@@ -30,7 +30,7 @@ namespace GameServer
         public int PracticeFee = 0, DuelFee = 5, DeathmatchFee = 10, WarsongFee = 10;
         public int PracticeReward = 5, DuelReward = 20, DeathmatchReward = 30, WarsongReward = 30;
         public int PotCostXp = 10, PotCostHp = 10, PotCostPw = 10;
-        public int MinLevelForPractice = 0, DuelRequiredMatches = 0, DeathmatchRequiredMatches = 0, WarsongRequiredMatches = 0;
+        public int MinLevelForPractice = 10, DuelRequiredMatches = 0, DeathmatchRequiredMatches = 0, WarsongRequiredMatches = 0;
         public int QuestSpecialRewardPoints = 30, QuestSpecialRewardAmount = 100, QuestRefreshSeconds = 86400;
         public int ExpNextRateBase = 50, BaseHp = 200, HpPerLevel = 10, PowerPerLevel = 2;
         public bool UnlockedWarlock = true, UnlockedSorcerer = true, UnlockedPotions = true;
@@ -42,6 +42,7 @@ namespace GameServer
         public int PointsToWin = 3;
         public int RespawnSeconds = 5;
         public int BonusSeconds = 20;
+        public int SpeedBonusSeconds = 10;
         public int FlagRespawnSeconds = 5;
         public float ManaRegenSeconds = 1;
         public float BotFillSeconds = 1.5f;

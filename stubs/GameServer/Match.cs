@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace GameServer
 {
-    enum Fx { Frozen, Stunned, Poly, Silenced, Rooted, Feared, Invisible, Blazing, Thunder, Incinerate, IceBarrier, HolyShield, MagicBarrier, Slow, Count }
+    enum Fx { Frozen, Stunned, Poly, Silenced, Rooted, Feared, Invisible, Blazing, Thunder, Incinerate, IceBarrier, HolyShield, MagicBarrier, Slow, Speed, Count }
 
     class Waiting
     {
@@ -348,7 +348,7 @@ namespace GameServer
         string StatusBody(Hero h)
         {
             Func<Fx, char> b = fx => On(h, fx) ? '1' : '0';
-            int speed = h.Dead || On(h, Fx.Frozen) || On(h, Fx.Stunned) || On(h, Fx.Rooted) ? 0 : On(h, Fx.Blazing) ? 6 : On(h, Fx.Slow) ? 2 : 4;
+            int speed = h.Dead || On(h, Fx.Frozen) || On(h, Fx.Stunned) || On(h, Fx.Rooted) ? 0 : On(h, Fx.Blazing) ? 6 : On(h, Fx.Slow) ? 2 : On(h, Fx.Speed) ? 4 : 3;
             string cc = "" + b(Fx.Frozen) + b(Fx.Stunned) + b(Fx.Poly) + b(Fx.Silenced) + b(Fx.Rooted) + b(Fx.Feared) + b(Fx.Invisible) + Math.Min(9, h.Charges);
             string buffs = "" + b(Fx.Blazing) + b(Fx.Thunder) + b(Fx.Incinerate) + b(Fx.IceBarrier) + b(Fx.HolyShield);
             int respawn = h.Dead ? Math.Max(0, (int)Math.Floor(h.RespawnAt - Now)) : 0;   // whole seconds left: the client adds 1
@@ -693,6 +693,8 @@ namespace GameServer
                 c.Hero.Hp = Math.Min(c.Hero.MaxHp, c.Hero.Hp + c.Hero.MaxHp * 30 / 100);
             else if (bonus[0] == 1)
                 c.Hero.Mana = 10;
+            else if (bonus[0] == 0)
+                c.Hero.Until[(int)Fx.Speed] = Now + S.SpeedBonusSeconds;
         }
 
         void FlagTaken(Conn c, int who)

@@ -20,7 +20,7 @@
 //   before that gets {z<id>_0_<spawn>}.
 // - BONUS_COLLECTED: client -> server {r<id>_<bonusId>}; the server broadcasts {r<who>_<bonusId>} to the room, then
 //   applies the bonus (type as the client's Bonus.BonusTypes: 2 LIFE +30% of max HP, 1 POWER full mana, 0 SPEED
-//   only on the client) and sends STATUS_UPDATE.
+//   speed 4 for SpeedBonusSeconds, against 3 otherwise) and sends STATUS_UPDATE.
 //   BONUS_SPAWNED {q<type>_<pos 0..3>_<bonusId>} every BonusSeconds, at most two bonuses at a time.
 // - WARSONG: {X<id>_<who>} takes the centre flag if it is free, {W<id>_<who>} scores if who carries it; the flag
 //   drops (Y) when its carrier dies or leaves, and respawns (Z) FlagRespawnSeconds after a capture or drop; Z is

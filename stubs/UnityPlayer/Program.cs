@@ -10,6 +10,7 @@ public static class Program
     public static int Main(string[] args)
     {
         Scene.Build();
+        Commands.Step();   // the first frame (GameManager.Start) comes before the first command
         ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
         Thread reader = new Thread(() =>
         {

@@ -76,6 +76,9 @@ public static class Scene
         ((CameraManager)AddWired(rig, typeof(CameraManager))).Cam = gm.mainCam;
         gm.GameCam = (GameCamera)AddWired(rig, typeof(GameCamera));
         Set(gm, "IngameCamera", rig);
+        // menus and panels first: a popup drawn over them comes after them under UIRoot (the back button's order)
+        foreach (FieldInfo f in Serialized(typeof(GameManager)).Where(f => Menus.Contains(f.FieldType.Name) || Panels.Contains(f.FieldType.Name)))
+            Ensure(gm, f);
         Wire(gm);
         Root.SetActive(true);
         return gm;
