@@ -303,12 +303,11 @@ public class MatchTests
             Assert.True(Walk(p, -12, 0, () => p.Show().Contains("ScoreCounterPlayer: +One |")), "no capture:\n" + p.Show());
             Assert.Contains("captured the flag!", p.Show());
             Assert.False(pMe.HasFlag);
-            // a bot on the flag takes it, and its AI carries it to its own base and scores
-            Hero pMate = Object.FindObjectsOfType<Hero>().First(h => h.IsBot && h.GetTeam() == pMe.GetTeam());
-            Assert.True(p.Until(() => p.Game.CenterFlag.activeSelf, 3), "the flag is not back");
-            pMate.transform.position = p.Game.CenterFlag.transform.position;
-            Assert.True(p.Until(() => pMate.HasFlag, 3), "the bot did not take the flag");
-            Assert.True(p.Until(() => p.Show().Contains("ScoreCounterPlayer: +One | +Two |"), 20), "no capture by the bot:\n" + p.Show());
+            // the bots run to the flag: the one that takes it carries it to its own base and scores
+            Hero pCarrier = null;
+            Assert.True(p.Until(() => (pCarrier = Object.FindObjectsOfType<Hero>().FirstOrDefault(h => h.IsBot && h.HasFlag)) != null, 20), "no bot took the flag");
+            string strScore = pCarrier.GetTeam() == pMe.GetTeam() ? "ScoreCounterPlayer: +One | +Two |" : "ScoreCounterEnemy: +One |";
+            Assert.True(p.Until(() => p.Show().Contains(strScore), 20), "no capture by the bot:\n" + p.Show());
         }
     }
 
