@@ -3,6 +3,7 @@ using System;
 using System.Net.Sockets;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Text;
 using System.Threading;
 using System.IO;
@@ -46,10 +47,10 @@ public class GameClient : MonoBehaviour
     private StreamWriter                        m_pStreamWriter;
     private NetworkStream                       m_pNetworkStream;
     /// <summary>
-    /// The read thread fills this queue and UpdateDataReceive drains it on the main thread. Only
-    /// packets whose type has a registered listener are enqueued.
+    /// The read thread fills this queue and UpdateDataReceive drains it on the main thread, so it
+    /// is a concurrent queue. Only packets whose type has a registered listener are enqueued.
     /// </summary>
-    private Queue<MsgPacket>                    m_kReceivedData = new Queue<MsgPacket>();
+    private ConcurrentQueue<MsgPacket>          m_kReceivedData = new ConcurrentQueue<MsgPacket>();
     private Thread                              m_pReadThread;
     /// <summary>
     /// Keyed by the one-character type code from MsgPacket.GetType, not by the enum name.
@@ -97,6 +98,10 @@ public class GameClient : MonoBehaviour
             }
         }
 
+        // The read thread stops by itself when the server closes the connection or it fails.
+        if (IsConnected && m_bStopReadingThread)
+            Disconnect("connection lost");
+
         // Order matters here: received packets are dispatched first, a ping may then be enqueued,
         // and ProcessWrites sends it in the same frame.
         if (IsConnected)
@@ -112,9 +117,9 @@ public class GameClient : MonoBehaviour
     private void UpdateDataReceive()
     {
         // Handlers run here on the main thread, never on the read thread.
-        while (m_kReceivedData.Count > 0)
+        MsgPacket kData;
+        while (m_kReceivedData.TryDequeue(out kData))
         {
-            MsgPacket kData = m_kReceivedData.Dequeue();
             string strAction = MsgPacket.GetType(kData.Type);
             Action<MsgPacket> pAction = null;
 
@@ -169,7 +174,8 @@ public class GameClient : MonoBehaviour
     {
         UIDebug.LogAsync("<<<<<<< OnConnect");
         // A failed attempt (no server, or a host that does not resolve) drops this client, so the
-        // next retry of Update builds a fresh one.
+        // next retry of Update builds a fresh one. An attempt that a newer one replaced leaves
+        // the newer client in place.
         TcpClient pClient = (TcpClient)ar.AsyncState;
         try
         {
@@ -179,11 +185,11 @@ public class GameClient : MonoBehaviour
         {
             Debug.LogWarning("connection failed: " + kException.Message);
             pClient.Close();
-            m_pClientConnection = null;
+            Interlocked.CompareExchange(ref m_pClientConnection, null, pClient);
             return;
         }
 
-        m_pNetworkStream = m_pClientConnection.GetStream();
+        m_pNetworkStream = pClient.GetStream();
 
         // The IsConnected check keeps a second read thread from being started on the same
         // connection.
@@ -263,6 +269,13 @@ public class GameClient : MonoBehaviour
         UIDebug.Log("BeginConnect");
         Debug.Log("Connecting to " + GetServerHost());
 
+        // A TcpClient takes one connect, so an earlier attempt still pending is dropped.
+        if (m_pClientConnection != null)
+        {
+            m_pClientConnection.Close();
+            m_pClientConnection = null;
+        }
+
         // Disconnect nulls the client, so each reconnect builds a fresh TcpClient. NoDelay
         // disables Nagle batching so small messages leave at once.
         if (m_pClientConnection == null)
@@ -319,6 +332,7 @@ public class GameClient : MonoBehaviour
 
         //CLEAN
         ID              = -1;
+        RTT             = 0;
         IsConnected     = false;
         m_bStopReadingThread = true;
         m_bStopWritingThread = true;
@@ -361,33 +375,35 @@ public class GameClient : MonoBehaviour
             try
             {
                 // Each frame is a 4-byte length in platform byte order (BitConverter) followed by
-                // the payload. The read length is capped at the receive buffer size, which is
-                // 8192.
+                // the payload. ReadExactly waits for the whole frame, however TCP splits it, and
+                // throws EndOfStreamException when the server closes the connection.
                 byte[] bufferLengthBytes = new byte[4];
-                var iReadLength = m_pNetworkStream.Read(bufferLengthBytes, 0, 4);
-                if (iReadLength > 0)
+                m_pNetworkStream.ReadExactly(bufferLengthBytes, 0, 4);
+                int iMessageLength = System.BitConverter.ToInt32(bufferLengthBytes, 0);
+
+                // Read Data
+                byte[] buffer = new byte[iMessageLength];
+                m_pNetworkStream.ReadExactly(buffer, 0, iMessageLength);
+
+                // Convert Data
+                if (iMessageLength > 0)
                 {
-                    int iMessageLength = System.BitConverter.ToInt32(bufferLengthBytes, 0);
-                    int iLenghtToRead = Math.Min(m_pClientConnection.ReceiveBufferSize, iMessageLength);
-
-                    // Read Data
-                    byte[] buffer = new byte[iLenghtToRead];
-                    iReadLength = m_pNetworkStream.Read(buffer, 0, iLenghtToRead);
-
-                    // Convert Data
-                    if (iReadLength > 0)
-                    {
-                        // The payload is decoded as ASCII, so each byte is one character.
-                        var strData = Encoding.ASCII.GetString(buffer, 0, iReadLength);
-                        if (!String.IsNullOrEmpty(strData))
-                            OnDataFromServer(strData);
-                    }
-                    m_pNetworkStream.Flush();
+                    // The payload is decoded as ASCII, so each byte is one character.
+                    var strData = Encoding.ASCII.GetString(buffer, 0, iMessageLength);
+                    if (!String.IsNullOrEmpty(strData))
+                        OnDataFromServer(strData);
                 }
+                m_pNetworkStream.Flush();
+            }
+            catch (IOException kException)
+            {
+                // The connection is closed or broken: the read loop ends, and Update disconnects.
+                Debug.LogWarning(kException.ToString());
+                m_bStopReadingThread = true;
             }
             catch (Exception kException)
             {
-                // Exceptions are only logged, and the read loop keeps going.
+                // Other exceptions (a malformed packet) are only logged, and the read loop keeps going.
                 Debug.LogWarning(kException.ToString());
             }
         }

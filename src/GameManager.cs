@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using UnityEngine.EventSystems;
 using UnityEngine.Advertisements;
 
@@ -959,11 +960,11 @@ public class GameManager : MonoBehaviour {
 
    private string GenerateFriendToken() {
       string strRes = GameUtils.Random<string>(ltrs2);
-      strRes += UnityEngine.Random.Range(1, 9);
-      strRes += UnityEngine.Random.Range(1, 9);
-      strRes += UnityEngine.Random.Range(1, 9);
-      strRes += UnityEngine.Random.Range(1, 9);
-      strRes += UnityEngine.Random.Range(1, 9);
+      strRes += UnityEngine.Random.Range(0, 10);
+      strRes += UnityEngine.Random.Range(0, 10);
+      strRes += UnityEngine.Random.Range(0, 10);
+      strRes += UnityEngine.Random.Range(0, 10);
+      strRes += UnityEngine.Random.Range(0, 10);
       return strRes;
    }
 
@@ -1231,7 +1232,7 @@ public class GameManager : MonoBehaviour {
          UISkillSlot.WaitingForServer = false;
       }
 
-      if (iCaster != m_pClient.ID && pSkill.SkillCastType != Skill.SkillCastTypes.Cast && pSkill.SkillCastType != Skill.SkillCastTypes.CastNoEndCast && pSkill.SkillCastType != Skill.SkillCastTypes.InstantRequireEndCast) {
+      if (iCaster != m_pClient.ID && GetHero(iCaster) != null && pSkill.SkillCastType != Skill.SkillCastTypes.Cast && pSkill.SkillCastType != Skill.SkillCastTypes.CastNoEndCast && pSkill.SkillCastType != Skill.SkillCastTypes.InstantRequireEndCast) {
          GetHero(iCaster).PlayCastEndEnemy(eSkill, GetHero(iTarget));
       }
 
@@ -1302,9 +1303,9 @@ public class GameManager : MonoBehaviour {
       if (!string.IsNullOrEmpty(skillshot_position_data)) {
          if (skillshot_position_data.Contains("$")) {
             string[] arr = skillshot_position_data.Split(new char[] {'$'});
-            float px = float.Parse(arr[0]);
-            float py = float.Parse(arr[1]);
-            float pz = float.Parse(arr[2]);
+            float px = float.Parse(arr[0], CultureInfo.InvariantCulture);
+            float py = float.Parse(arr[1], CultureInfo.InvariantCulture);
+            float pz = float.Parse(arr[2], CultureInfo.InvariantCulture);
             skillshot_position = new Vector3(px, py, pz);
          }
       }
@@ -1982,8 +1983,8 @@ public class GameManager : MonoBehaviour {
          return;
       }
 
-      string x = kPos.x.ToString("F2");
-      string z = kPos.z.ToString("F2");
+      string x = kPos.x.ToString("F2", CultureInfo.InvariantCulture);
+      string z = kPos.z.ToString("F2", CultureInfo.InvariantCulture);
 
       string data = m_pClient.ID + "_";
       data += x + "_";
@@ -2000,8 +2001,8 @@ public class GameManager : MonoBehaviour {
          return;
       }
 
-      float ui_x = float.Parse(kData.GetField(1));
-      float ui_z = float.Parse(kData.GetField(2));
+      float ui_x = float.Parse(kData.GetField(1), CultureInfo.InvariantCulture);
+      float ui_z = float.Parse(kData.GetField(2), CultureInfo.InvariantCulture);
       int iMSDeltaTime = kData.GetInt(3);
       Hero pHero = GetHero(iWho);
       if (pHero != null) {
@@ -2071,7 +2072,7 @@ public class GameManager : MonoBehaviour {
          GameHUD.gameObject.SetActive(ThePlayer.IsPlaying);
       }
 
-      if(m_pClient != null) {
+      if(m_pClient != null && IsConnected()) {
          if (m_pClient.RTT > MAX_LAG_AMOUNT) {
             Debug.LogWarning("disconnected for lag!");
             Disconnect();
@@ -2290,7 +2291,7 @@ public class GameManager : MonoBehaviour {
             fearPosNext = UnityEngine.Random.Range(0.6f, 1.5f);
 
             Vector3 v = ThePlayer.transform.position;
-            v = v + new Vector3(UnityEngine.Random.Range(-5.0f, 5.0f), v.y, UnityEngine.Random.Range(-5.0f, 5.0f));
+            v = v + new Vector3(UnityEngine.Random.Range(-5.0f, 5.0f), 0.0f, UnityEngine.Random.Range(-5.0f, 5.0f));
 
             ThePlayer.Move(v, -1.0f);
          }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 public class Hero: MonoBehaviour
@@ -271,11 +272,11 @@ public class Hero: MonoBehaviour
 
 		if(CastParticlesR != null)
 		{
-			GameObject.Destroy(CastParticlesR);
+			GameObject.Destroy(CastParticlesR.gameObject);
 		}
 		if(CastParticlesL != null)
 		{
-			GameObject.Destroy(CastParticlesL);
+			GameObject.Destroy(CastParticlesL.gameObject);
 		}
 
 		if(!string.IsNullOrEmpty(kClassData.RightParticlesJointName))
@@ -515,7 +516,7 @@ public class Hero: MonoBehaviour
 		// The teleport point is 8 units ahead of where the model faces, written as "x$y$z" with
 		// two decimals.
 		Vector3 kFuturePos = HeroContainer.transform.position + HeroContainer.transform.forward * 8.0f;
-		string str = (kFuturePos.x.ToString("F2") + "$" + kFuturePos.y.ToString("F2") + "$" + kFuturePos.z.ToString("F2"));
+		string str = (kFuturePos.x.ToString("F2", CultureInfo.InvariantCulture) + "$" + kFuturePos.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + kFuturePos.z.ToString("F2", CultureInfo.InvariantCulture));
 		return str;
 	}
 
@@ -914,15 +915,15 @@ public class Hero: MonoBehaviour
 		StopMoving(true);
 
 		Skill skillA = Skill.GetSkill( eCastSkill );
-		string skill_data_pos = base.transform.position.x.ToString("F2") +"$"+ base.transform.position.y.ToString("F2") +"$"+ base.transform.position.z.ToString("F2");
+		string skill_data_pos = base.transform.position.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.z.ToString("F2", CultureInfo.InvariantCulture);
 		string skill_data_dir = "0";
 		if(skillA.SkillshotType == Skill.SkillShotTypes.DirectionalRadial)
 		{
 			Vector3 skillDir = (base.transform.position - GameManager.Instance.GetSkillShotPosition()).normalized;
-			skill_data_dir = skillDir.x.ToString("F2") +"$"+ skillDir.y.ToString("F2") +"$"+ skillDir.z.ToString("F2");
+			skill_data_dir = skillDir.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillDir.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillDir.z.ToString("F2", CultureInfo.InvariantCulture);
 		}
 
-		string heropos = base.transform.position.x.ToString("F2") +"$"+ base.transform.position.y.ToString("F2") +"$"+ base.transform.position.z.ToString("F2");
+		string heropos = base.transform.position.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.z.ToString("F2", CultureInfo.InvariantCulture);
 
 		// Send a castStart message
 		GameManager.Instance.SendStartCast( eCastSkill, pTarget, false, skill_data_pos, skill_data_dir, heropos );
@@ -962,20 +963,20 @@ public class Hero: MonoBehaviour
 
 		// Send a castStart message
 
-		string skill_data_pos = base.transform.position.x.ToString("F2") +"$"+ base.transform.position.y.ToString("F2") +"$"+ base.transform.position.z.ToString("F2");
+		string skill_data_pos = base.transform.position.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.z.ToString("F2", CultureInfo.InvariantCulture);
 		string skill_data_dir = "0";
 		if(skillA.SkillshotType == Skill.SkillShotTypes.DirectionalRadial)
 		{
 			Vector3 skillDir = (base.transform.position - GameManager.Instance.GetSkillShotPosition()).normalized;
-			skill_data_dir = skillDir.x.ToString("F2") +"$"+ skillDir.y.ToString("F2") +"$"+ skillDir.z.ToString("F2");
+			skill_data_dir = skillDir.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillDir.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillDir.z.ToString("F2", CultureInfo.InvariantCulture);
 		}
 		if(skillA.SkillshotType == Skill.SkillShotTypes.Circle)
 		{
 			Vector3 skillCircle = GameManager.Instance.GetSkillShotPosition();
-			skill_data_pos = skillCircle.x.ToString("F2") +"$"+ skillCircle.y.ToString("F2") +"$"+ skillCircle.z.ToString("F2");
+			skill_data_pos = skillCircle.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillCircle.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillCircle.z.ToString("F2", CultureInfo.InvariantCulture);
 		}
 
-		string heropos = base.transform.position.x.ToString("F2") +"$"+ base.transform.position.y.ToString("F2") +"$"+ base.transform.position.z.ToString("F2");
+		string heropos = base.transform.position.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.z.ToString("F2", CultureInfo.InvariantCulture);
 
 		GameManager.Instance.SendStartCast( eInstantSkill, pTarget, (bSkipTarget == false), skill_data_pos, skill_data_dir, heropos );
 
@@ -1045,7 +1046,7 @@ public class Hero: MonoBehaviour
 		bool bTargetWasAlive = (pTargetHero.Hp > 0);
 
 		// DATA FOR ACHI:
-		bool bTargetWasFearOrPoly = IsFeared();
+		bool bTargetWasFearOrPoly = IsFeared() || polymorph;
 		// This is also captured before damage is applied, so a kill that lands on a hero who was
 		// feared, rooted, frozen or stunned still counts even if dying clears the state.
 		bool bTargetHasCCBeforeTakingDMG = pTargetHero.feared || pTargetHero.rooted || pTargetHero.frozen || pTargetHero.stunned;
@@ -1356,9 +1357,9 @@ public class Hero: MonoBehaviour
 			// This format needs three '$'-separated floats, which matches what
 			// PlayerStartCastClick builds with "F2".
 			string[] skill_data_pos = skill_pos.Split('$');
-			float x = float.Parse(skill_data_pos[0]);
-			float y = float.Parse(skill_data_pos[1]);
-			float z = float.Parse(skill_data_pos[2]);
+			float x = float.Parse(skill_data_pos[0], CultureInfo.InvariantCulture);
+			float y = float.Parse(skill_data_pos[1], CultureInfo.InvariantCulture);
+			float z = float.Parse(skill_data_pos[2], CultureInfo.InvariantCulture);
 			castPos = new Vector3(x,y,z);
 		}
 
@@ -1372,9 +1373,9 @@ public class Hero: MonoBehaviour
 		else if(skill_dir != null && skill_dir.Length > 1)
 		{
 			string[] skill_data_dir = skill_dir.Split('$');
-			float x = float.Parse(skill_data_dir[0]);
-			float y = float.Parse(skill_data_dir[1]);
-			float z = float.Parse(skill_data_dir[2]);
+			float x = float.Parse(skill_data_dir[0], CultureInfo.InvariantCulture);
+			float y = float.Parse(skill_data_dir[1], CultureInfo.InvariantCulture);
+			float z = float.Parse(skill_data_dir[2], CultureInfo.InvariantCulture);
 			castDir = new Vector3(x,y,z);
 			Debug.Log("SKILL DIR = "+castDir);
 		}

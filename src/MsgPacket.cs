@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 /// <summary>
@@ -139,8 +140,8 @@ public class MsgPacket
         Type = eType;
         Data = strRawData;
 
-        if (Data[Data.Length - 1] == '_')
-            Data = Data.Substring(0, Data.Length - 2);
+        if (Data.Length > 0 && Data[Data.Length - 1] == '_')
+            Data = Data.Substring(0, Data.Length - 1);
 
         // Fields are split from the raw argument, not from the trimmed Data.
         m_Fields = strRawData.Split(FIELDS_DELIM);
@@ -168,8 +169,8 @@ public class MsgPacket
         // Data is everything after the type char.
         Data = strClean.Substring(1, strClean.Length - 1);
 
-        if (Data[Data.Length - 1] == '_')
-            Data = Data.Substring(0, Data.Length - 2);
+        if (Data.Length > 0 && Data[Data.Length - 1] == '_')
+            Data = Data.Substring(0, Data.Length - 1);
 
         m_Fields = Data.Split(FIELDS_DELIM);
     }
@@ -237,9 +238,8 @@ public class MsgPacket
         var strVal = GetField(iFieldIndex);
         if (string.IsNullOrEmpty(strVal))
             return 0.0f;
-        // float.Parse uses the current culture, so the decimal separator follows the device
-        // locale.
-        return float.Parse(strVal);
+        // The wire always uses '.' as the decimal separator, whatever the device locale.
+        return float.Parse(strVal, CultureInfo.InvariantCulture);
     }
 
     //------------------------------------------------------------------------------------------------------------------------

@@ -184,7 +184,7 @@ public class SpellProjectile : MonoBehaviour
 			float realSoeedToUse = SpellSpeed;
 
 
-			float distanceEnemyPosToSkillHit = Vector3.Distance (transform.position, m_kDestination);
+			float distanceEnemyPosToSkillHit = Vector3.Distance (transform.position, m_pTarget.transform.position);
 			float speedToUse = SpellSpeed;
 			// RTT is in milliseconds; dividing by 1000 gives seconds to compare with flight time.
 			float ping = GameManager.Instance.GetRTT() / 1000f;

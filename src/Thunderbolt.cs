@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Moves at SPEED units per second toward a point one unit above the target. It deactivates once
-/// the target is null or within 0.1 units.
+/// the target is null or that point is within 0.1 units.
 /// </summary>
 public class Thunderbolt : MonoBehaviour {
 	private Transform m_pTarget;
@@ -20,7 +20,7 @@ public class Thunderbolt : MonoBehaviour {
 			return;
 		}
 
-		if ( Vector3.Distance( transform.position, m_pTarget.transform.position ) < 0.1f )
+		if ( Vector3.Distance( transform.position, m_pTarget.transform.position + Vector3.up*1 ) < 0.1f )
         {
 			gameObject.SetActive(false);
             return;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 public class UIDebug : MonoBehaviour
 {
@@ -27,7 +28,7 @@ public class UIDebug : MonoBehaviour
         }
     }
 
-    static Queue<string> logsQueue = new Queue<string>();
+    static ConcurrentQueue<string> logsQueue = new ConcurrentQueue<string>();
 
     public Text DebugText;
     public Text UsersOnlineText;
@@ -121,8 +122,9 @@ public class UIDebug : MonoBehaviour
     {
         // Drains messages queued by LogAsync here on the main thread, since UI Text must only be
         // touched from it.
-        while (logsQueue.Count > 0) 
-            Log(logsQueue.Dequeue());
+        string strLog;
+        while (logsQueue.TryDequeue(out strLog))
+            Log(strLog);
 
         BotFlag.SetActive(GameManager.ENABLE_BOT_SESSION);
 

@@ -34,4 +34,9 @@ public class UIDisableParticlesOnPanelOpen : MonoBehaviour
         m_kInstances.Add(transform.GetInstanceID(), this);
         particles = GetComponent<ParticleSystem>();
     }
+
+    void OnDestroy()
+    {
+        m_kInstances.Remove(transform.GetInstanceID());
+    }
 }

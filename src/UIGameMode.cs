@@ -66,6 +66,7 @@ public class UIGameMode : MonoBehaviour
         // The stored position is used if there is one. Otherwise the scroller's current position
         // stays.
         m_fScrollPos = PlayerPrefs.GetFloat("scrollPosTiers", Scroller.horizontalNormalizedPosition);
+        m_fLastPos = m_fScrollPos;
         Scroller.horizontalNormalizedPosition = m_fScrollPos;
 
         PotSelection_Xp.Refresh();

@@ -76,13 +76,14 @@ public class UIGameResults : MonoBehaviour
     {
         GameManager.ClassPlayerData pPlayerClassData = GameManager.Instance.GetCurrentHeroClassData();
 
-        if (pPlayerClassData.Level >= GameManager.LEVEL_TO_UNLOCK_SKILL_3)
+        // The highest skill unlocked is checked first.
+        if (pPlayerClassData.Level >= GameManager.LEVEL_TO_UNLOCK_SKILL_5)
         {
-            Skill pSkill3 = GameManager.Instance.GameHUD.SkillSlot_3.GetSkill();
+            Skill pSkill5 = GameManager.Instance.GameHUD.SkillSlot_5.GetSkill();
 
-            if (!GameManager.Instance.HaveShownUnlockedSkillUI(pSkill3))
+            if (!GameManager.Instance.HaveShownUnlockedSkillUI(pSkill5))
             {
-                GameManager.Instance.ShowUnlockedSkill(pSkill3);
+                GameManager.Instance.ShowUnlockedSkill(pSkill5);
             }
         }
         else
@@ -98,13 +99,13 @@ public class UIGameResults : MonoBehaviour
             }
             else
             {
-                if (pPlayerClassData.Level >= GameManager.LEVEL_TO_UNLOCK_SKILL_5)
+                if (pPlayerClassData.Level >= GameManager.LEVEL_TO_UNLOCK_SKILL_3)
                 {
-                    Skill pSkill5 = GameManager.Instance.GameHUD.SkillSlot_5.GetSkill();
+                    Skill pSkill3 = GameManager.Instance.GameHUD.SkillSlot_3.GetSkill();
 
-                    if (!GameManager.Instance.HaveShownUnlockedSkillUI(pSkill5))
+                    if (!GameManager.Instance.HaveShownUnlockedSkillUI(pSkill3))
                     {
-                        GameManager.Instance.ShowUnlockedSkill(pSkill5);
+                        GameManager.Instance.ShowUnlockedSkill(pSkill3);
                     }
                 }
             }
@@ -179,12 +180,12 @@ public class UIGameResults : MonoBehaviour
 
             ExpBar.SetValue(m_iOldCurrentXp, m_iOldNextExp);
 
-            // On rollover the next threshold is read from the class data after the award, so it
-            // shows the saved level's requirement, not the one for each new level.
+            // On rollover the next threshold is the new level's requirement (level times the
+            // rate, as ClassPlayerData.ExpNext), so each level of a multi-level award has its own.
             if (m_iOldCurrentXp >= m_iOldNextExp)
             {
                 m_iOldCurrentXp = 0;
-                m_iOldNextExp = GameManager.Instance.GetCurrentHeroClassData().ExpNext;
+                m_iOldNextExp = (m_iOldLevel + 1) * GameManager.PlayerData.ExpNextRateBase;
                 m_iOldLevel++;
 
                 LevelText.text = "" + m_iOldLevel;
@@ -408,8 +409,8 @@ public class UIGameResults : MonoBehaviour
 
         if (m_iGoldToCollect > 0)
         {
-            // Rewards over 10 are shown in chunks of 5. For example, 23 shows as 4 chunks of 5, so
-            // integer division drops the remainder of 3.
+            // Rewards over 10 are shown in chunks of 5 and the remainder in single coins. For
+            // example, 23 shows as 4 chunks of 5 and 3 coins of 1.
             if (m_iGoldToCollect <= 10)
             {
                 GameManager.Instance.GoldFeedback.ShowGoldFeedback(m_iGoldToCollect, this.GoldReward.GetComponent<RectTransform>(), 1);
@@ -417,6 +418,7 @@ public class UIGameResults : MonoBehaviour
             else
             {
                 GameManager.Instance.GoldFeedback.ShowGoldFeedback(m_iGoldToCollect / 5, this.GoldReward.GetComponent<RectTransform>(), 5);
+                GameManager.Instance.GoldFeedback.ShowGoldFeedback(m_iGoldToCollect % 5, this.GoldReward.GetComponent<RectTransform>(), 1);
             }
 
             m_iGoldToCollect = 0;

@@ -95,7 +95,7 @@ public class UIGameRoomButton : MonoBehaviour
         btn.interactable = iRemaining <= 0;
     }
 
-    float uptime = 0f;
+    float uptime = 1f;
     public Button btn;
     void Update()
     {

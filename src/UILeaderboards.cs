@@ -17,8 +17,8 @@ public class UILeaderboards : MonoBehaviour
     private List<UILeaderboardItem> m_kUILeaderboardItems;
 
     /// <summary>
-    /// Static, so it outlives the panel; once a full set has been shown, reopening only re-snaps
-    /// and does not request the data again.
+    /// Once a full set has been shown, reopening only re-snaps and does not request the data
+    /// again. A new panel starts without rows, so Awake clears it.
     /// </summary>
     public static bool DontReload = false;
 
@@ -32,6 +32,7 @@ public class UILeaderboards : MonoBehaviour
     void Awake()
     {
         GameUtils.DestroyChildren(LeaderboardItemsParent, true);
+        DontReload = false;
     }
 
     void OnShow()

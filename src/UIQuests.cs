@@ -88,18 +88,16 @@ public class UIQuests : MonoBehaviour
 
     public void OnQuestCompleted(string strQuestID)
     {
-        // A match is decided by substring containment, so an ID that is part of a longer quest ID
-        // also triggers the feedback.
         if (QuestItem01.GetQuest() != null)
-            if (QuestItem01.GetQuest().Data.ID.Contains(strQuestID))
+            if (QuestItem01.GetQuest().Data.ID == strQuestID)
                 QuestItem01.CompletedQuestFeedback();
 
         if (QuestItem02.GetQuest() != null)
-            if (QuestItem02.GetQuest().Data.ID.Contains(strQuestID))
+            if (QuestItem02.GetQuest().Data.ID == strQuestID)
                 QuestItem02.CompletedQuestFeedback();
 
         if (QuestItem03.GetQuest() != null)
-            if (QuestItem03.GetQuest().Data.ID.Contains(strQuestID))
+            if (QuestItem03.GetQuest().Data.ID == strQuestID)
                 QuestItem03.CompletedQuestFeedback();
 
         GameManager.Instance.MainMenu.RefreshQuestsBadge();

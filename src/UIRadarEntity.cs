@@ -64,7 +64,7 @@ public class UIRadarEntity : MonoBehaviour
 		
 		// Acos gives an angle of 0..180 degrees; the sign of the cross product's y then decides
 		// whether the marker turns left or right.
-		float angle = Mathf.Acos( Vector3.Dot(forward,pointer) ) * Mathf.Rad2Deg;
+		float angle = Mathf.Acos( Mathf.Clamp(Vector3.Dot(forward,pointer), -1f, 1f) ) * Mathf.Rad2Deg;
 		
 		if(Vector3.Cross(forward,pointer).y < 0.0f)
 			transform.rotation = Quaternion.Euler(new Vector3(0,0,angle));

@@ -27,6 +27,7 @@ public class UISkillSlot : MonoBehaviour
     // Novo modelo
     static float GLOBAL_CD = 5.0f;
     static float m_fGlobalCDTimer = -1;
+    static int m_iGlobalCDFrame = -1;
 
     [System.NonSerialized] public string Keybind = "w";
 
@@ -211,8 +212,10 @@ public class UISkillSlot : MonoBehaviour
         // Novo cd model
         if (GLOBAL_CD > 0)
         {
-            if (m_fGlobalCDTimer > 0)
+            // The timer is shared by all slots, so only the first slot each frame counts it down.
+            if (m_fGlobalCDTimer > 0 && m_iGlobalCDFrame != Time.frameCount)
             {
+                m_iGlobalCDFrame = Time.frameCount;
                 m_fGlobalCDTimer -= Time.deltaTime;
             }
 
@@ -566,6 +569,7 @@ public class UISkillSlot : MonoBehaviour
             {
                 UIDebug.Log("auto targeting " + nearestHero.name);
                 enemyTargetToCheck = nearestHero;
+                previousTargetHadTarget = false;
             }
 
 

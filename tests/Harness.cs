@@ -216,6 +216,12 @@ public sealed class Peer : IDisposable
         m_pStream.Flush();
     }
 
+    /// <summary>Ends the sending side only: the other end reads the end of the stream, its writes still arrive.</summary>
+    public void StopSending()
+    {
+        m_pClient.Client.Shutdown(SocketShutdown.Send);
+    }
+
     /// <summary>The next message of that type (other messages are skipped), or null after the timeout.</summary>
     public string Next(char cType, double fSeconds = 10, Play pPlay = null)
     {

@@ -130,6 +130,20 @@ public class MatchTests
     [Fact]
     public void J7_TappingTheGroundWalksTheHeroThereAndTheOtherPlayerSeesIt()
     {
+        CultureInfo kCulture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");   // a comma-decimal device: the wire keeps '.'
+        try
+        {
+            J7_Walk();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = kCulture;
+        }
+    }
+
+    static void J7_Walk()
+    {
         using (Play p = new Play(Quiet(s => s.BotFillSeconds = 30)))
         using (Peer pBob = DuelWithPeer(p))
         {
@@ -145,6 +159,9 @@ public class MatchTests
                     vSeen = new Vector3(float.Parse(aMove[1], CultureInfo.InvariantCulture), 0, float.Parse(aMove[2], CultureInfo.InvariantCulture));
             }
             Assert.True(Vector3.Distance(vSeen, vSpot) < 0.1f, "Bob last saw the hero at " + vSeen);
+            Hero pBobHero = p.Game.GetEnemyHeroes().Single();
+            pBob.Send("{o" + pBob.ID + "_1.50_-2.00_0}");
+            Assert.True(p.Until(() => Vector2.Distance(new Vector2(pBobHero.transform.position.x, pBobHero.transform.position.z), new Vector2(1.5f, -2)) < 0.3f, 5), HeroLine(p, pBobHero));
         }
     }
 
@@ -194,6 +211,8 @@ public class MatchTests
             p.StartMatch("DEATHMATCH");
             Hero pBot = Nearest(p);
             p.Do("click SkillSlot_2 OnSkillSlotClick");
+            p.Wait(0.6);
+            Assert.True(UISkillSlot.IsInGlobalCD(), "the 1 s global cooldown is over within 0.6 s");
             Assert.True(p.Until(() => Hurt(pBot), 3), HeroLine(p, pBot));
             Assert.Matches("Cooldown=\\d+%", SlotLine(p, 2));
             Assert.False(p.Game.ThePlayer.IsCastBarActive());
@@ -327,22 +346,26 @@ public class MatchTests
     [Fact]
     public void J19_TheResultsShowTheRewardsAndTheMenuThenMatchesTheServer()
     {
-        using (Play p = new Play(Quiet(s => { s.MatchSeconds = 6; s.XpDraw = 50; })))   // the draw's XP makes the wizard level 2
+        // the draw's 13 gold is not a multiple of 5; its XP takes the wizard from level 1 to 3 (10 + 20), the level of skill 4
+        using (Play p = new Play(Quiet(s => { s.MatchSeconds = 6; s.DuelReward = 26; s.XpDraw = 30; s.ExpNextRateBase = 10; s.LevelToUnlockSkill3 = 2; s.LevelToUnlockSkill4 = 3; })))
         {
             p.Login();
             p.StartMatch("DUEL");
             Assert.True(p.Until(() => p.Show().Contains("UIGameResults"), 15), p.Show());
             string strScreen = p.Show();
             Assert.Contains("+Draw", strScreen);
-            Assert.Contains("GoldRewardText=+10", strScreen);
-            Assert.Contains("XpRewardText=+50 xp", strScreen);
-            Assert.True(p.Until(() => p.Show().Contains("+CollectButton"), 8), p.Show());
+            Assert.Contains("GoldRewardText=+13", strScreen);
+            Assert.Contains("XpRewardText=+30 xp", strScreen);
+            Assert.True(p.Until(() => p.Show().Contains("+CollectButton"), 10), p.Show());
             string strStats = Regex.Match(p.Show(), "HpStatText=\\d+ \\| PowStatText=\\d+").Value;
+            string strXp = Regex.Match(p.Show(), "XpText=\\d+/\\d+").Value, strLevel = Regex.Match(p.Show(), "LevelText=\\d+").Value;
+            Assert.True(p.Game.HaveShownUnlockedSkillUI(p.Game.GameHUD.SkillSlot_4.GetSkill()), "skill 4 not announced");
             p.Do("click GameResultsMenu OnLeaveClick");
             PlayerRecord r = p.Record();
-            Assert.Equal(105, r.Gold);
+            Assert.Equal(108, r.Gold);
             Assert.True(p.Until(() => p.InMainMenu() && p.Show().Contains("GoldText=" + r.Gold + " "), 8), p.Show());
-            Assert.Contains("ExpText=" + r.Xp[1] + "/" + r.Level[1] * 50 + " ", p.Show());
+            Assert.Contains("ExpText=" + r.Xp[1] + "/" + r.Level[1] * 10 + " ", p.Show());
+            Assert.Contains(strLevel + " | " + strXp.Replace("XpText", "ExpText"), p.Show());   // the results end at the new level
             Assert.Contains(strStats.Replace("HpStat", "ClassHp").Replace("PowStat", "ClassPower"), p.Show());   // the new level's stats
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -38,7 +39,7 @@ public class ProtocolTests
     [Theory]
     [InlineData("{j7_abc_5}", MsgTypes.UPDATE_PLAYER_DATA, "7_abc_5")]
     [InlineData("{S7_q{0}1}", MsgTypes.QUEST_COMPLETE, "7_q01")]       // braces anywhere are removed
-    [InlineData("{T7_q01=0=0_}", MsgTypes.QUEST_REFRESH, "7_q01=0=")]  // a trailing _ goes with the character before it
+    [InlineData("{T7_q01=0=0_}", MsgTypes.QUEST_REFRESH, "7_q01=0=0")] // a trailing _ is cut
     [InlineData("{?7_1}", null, null)]                                 // unknown type char
     public void ReceivedPayloadGivesTypeAndData(string strPayload, MsgTypes? eType, string strData)
     {
@@ -55,9 +56,9 @@ public class ProtocolTests
     [Fact]
     public void BuiltPacketCutsATrailingUnderscoreButKeepsItsFields()
     {
-        // CLASS_SELECT with an empty motto: the friend token loses its last character on the wire.
+        // CLASS_SELECT with an empty motto: the friend token keeps its last character on the wire.
         MsgPacket kPacket = new MsgPacket(MsgTypes.CLASS_SELECT, "7_11_a1b2c3d4e5f6g7_Merlin_WIZARD_B12345_");
-        Assert.Equal("{e7_11_a1b2c3d4e5f6g7_Merlin_WIZARD_B1234}", kPacket.ToString());
+        Assert.Equal("{e7_11_a1b2c3d4e5f6g7_Merlin_WIZARD_B12345}", kPacket.ToString());
         Assert.Equal("B12345", kPacket.GetField(5));
         Assert.Equal("{b7_40}", new MsgPacket(MsgTypes.PING, "7_40").ToString());
     }
@@ -73,6 +74,22 @@ public class ProtocolTests
         Assert.False(kPacket.GetBool(2));
         Assert.Equal("", kPacket.GetField(2));
         Assert.False(new MsgPacket("{L7_-1}").GetBool(1));
+        Assert.Equal(0, new MsgPacket("{L}").GetInt(1));   // no fields at all
+    }
+
+    [Fact]
+    public void FloatsAreReadWithADotOnACommaLocale()
+    {
+        CultureInfo kCulture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(1.5f, new MsgPacket("{w7_1.5}").GetFloat(1));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = kCulture;
+        }
     }
 
     // ---------------------------------------------------------------- GameClient framing
@@ -108,6 +125,37 @@ public class ProtocolTests
             kServer.Send("{L5_42_1_2_3}");
             Assert.True(p.Until(() => p.Show().Contains("UsersOnlineText=Players online : 42"), 3), p.Show());
             Assert.True(p.InMainMenu());
+        }
+    }
+
+    [Fact]
+    public void FramesSplitInPiecesOrOver8KbAreReadWhole()
+    {
+        using (Peer kServer = Peer.Listen())
+        using (Play p = new Play(bServer: false))
+        {
+            LogIn(p, kServer);
+            byte[] aFrame = Frame("{L5_42_1_2_3}");
+            kServer.SendRaw(aFrame.Take(2).ToArray());    // the length arrives in two pieces
+            p.Wait(0.3);
+            kServer.SendRaw(aFrame.Skip(2).ToArray());
+            Assert.True(p.Until(() => p.Show().Contains("UsersOnlineText=Players online : 42"), 3), p.Show());
+            kServer.Send("{L5_43_1_2_3_" + new string('x', 9000) + "}");
+            kServer.Send("{L5_44_1_2_3}");
+            Assert.True(p.Until(() => p.Show().Contains("UsersOnlineText=Players online : 44"), 3), p.Show());
+        }
+    }
+
+    [Fact]
+    public void ServerEndingTheConnectionSendsTheGameBackToTheLogin()
+    {
+        using (Peer kServer = Peer.Listen())
+        using (Play p = new Play(bServer: false))
+        {
+            LogIn(p, kServer);
+            kServer.StopSending();     // the game's reads end, its writes still go through
+            Assert.True(p.Until(() => p.Game.LoginMenu.gameObject.activeSelf, 3), p.Show());
+            Assert.False(p.InMainMenu());
         }
     }
 
