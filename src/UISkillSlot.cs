@@ -569,7 +569,6 @@ public class UISkillSlot : MonoBehaviour
             {
                 UIDebug.Log("auto targeting " + nearestHero.name);
                 enemyTargetToCheck = nearestHero;
-                previousTargetHadTarget = false;
             }
 
 

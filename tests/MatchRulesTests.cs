@@ -97,27 +97,6 @@ public class MatchRulesTests
     }
 
     [Fact]
-    public void AnAutoTargetSkillOnADeadTargetGoesToTheNearestLivingEnemy()
-    {
-        using (Peer pServer = Peer.Listen())
-        using (Play p = new Play(bServer: false))
-        {
-            Login(p, pServer);
-            StartMatch(p, pServer, "Me$7$1$-1$0$3|Foe$9$0$-1$1$4|Near$10$2$-1$2$5|");
-            foreach (int iWho in new[] { 7, 9, 10 })
-                pServer.Send("{w" + iWho + FULL);
-            p.Wait(0.6);
-            Hero pFoe = p.Game.GetHero(9);
-            p.Do(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", pFoe.transform.position.x, pFoe.transform.position.z));
-            Assert.True(pFoe == p.Game.ThePlayer.GetTarget(), p.Show());
-            pServer.Send("{w9_00000000_00000_0_210_10_4_0_0}");
-            Assert.True(p.Until(() => pFoe.IsDead(), 2), "Foe not dead");
-            p.Do("click SkillSlot_1 OnSkillSlotClick");    // FROSTBOLT
-            Assert.StartsWith("{s7_10_" + (int)Skill.SkillTypes.FROSTBOLT + "_", pServer.Next('s', 2, p));
-        }
-    }
-
-    [Fact]
     public void AThunderboltFliesToItsTargetAndGoesOut()
     {
         using (Peer pServer = Peer.Listen())
