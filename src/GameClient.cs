@@ -269,22 +269,15 @@ public class GameClient : MonoBehaviour
         UIDebug.Log("BeginConnect");
         Debug.Log("Connecting to " + GetServerHost());
 
-        // A TcpClient takes one connect, so an earlier attempt still pending is dropped.
+        // A TcpClient takes one connect, so each attempt builds a fresh one and an earlier attempt
+        // still pending is dropped. NoDelay disables Nagle batching so small messages leave at once.
         if (m_pClientConnection != null)
-        {
             m_pClientConnection.Close();
-            m_pClientConnection = null;
-        }
 
-        // Disconnect nulls the client, so each reconnect builds a fresh TcpClient. NoDelay
-        // disables Nagle batching so small messages leave at once.
-        if (m_pClientConnection == null)
-        { 
-            m_pClientConnection = new TcpClient();
-				m_pClientConnection.NoDelay = true;
-            m_pClientConnection.ReceiveBufferSize = BUFFER_RECEIVE_SIZE;
-            m_pClientConnection.SendBufferSize = BUFFER_SEND_SIZE;
-			}
+        m_pClientConnection = new TcpClient();
+        m_pClientConnection.NoDelay = true;
+        m_pClientConnection.ReceiveBufferSize = BUFFER_RECEIVE_SIZE;
+        m_pClientConnection.SendBufferSize = BUFFER_SEND_SIZE;
 
         // Restarts the 5-second reconnect window from this attempt.
         m_fReconnectTimer = 0.0f;
