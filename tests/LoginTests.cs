@@ -27,7 +27,7 @@ public class LoginTests
         }
     }
 
-    // J1: a later start logs in by itself, with the class picked before, on the server chosen before.
+    // A later start logs in by itself, with the class picked before, on the server chosen before.
     [Fact]
     public void SecondStartLogsInByItselfWithTheClassChosenBefore()
     {
@@ -56,7 +56,7 @@ public class LoginTests
         }
     }
 
-    // J2: a class button of the main menu selects that class: shown, its skills in the slots, saved.
+    // A class button of the main menu selects that class: shown, its skills in the slots, saved.
     [Fact]
     public void ClassButtonChangesTheClassInTheMainMenu()
     {
@@ -75,7 +75,7 @@ public class LoginTests
         }
     }
 
-    // J30: nickname, motto and the sound and music switches are kept after a restart; the server learns
+    // Nickname, motto and the sound and music switches are kept after a restart; the server learns
     // the nickname and motto from the next CLASS_SELECT.
     [Fact]
     public void NicknameMottoAndSwitchesAreKeptAfterARestart()
@@ -125,7 +125,7 @@ public class LoginTests
         }
     }
 
-    // J30: reset data goes back to the login screen with the saved data cleared and a default nickname.
+    // Reset data goes back to the login screen with the saved data cleared and a default nickname.
     [Fact]
     public void ResetDataGoesBackToLoginWithDataCleared()
     {
@@ -144,7 +144,7 @@ public class LoginTests
         }
     }
 
-    // J31: Google Play sign-in from the options (shown state, logs out and in), achievements earned in play
+    // Google Play sign-in from the options (shown state, logs out and in), achievements earned in play
     // are unlocked, and the achievements screen tells the server and lists them.
     [Fact]
     public void GooglePlaySignInAndAchievements()
@@ -175,7 +175,7 @@ public class LoginTests
         }
     }
 
-    // J29: sharing on WhatsApp where there is none tells the player so.
+    // Sharing on WhatsApp where there is none tells the player so.
     [Fact]
     public void WhatsAppShareWithoutWhatsAppSaysNotFound()
     {
@@ -188,7 +188,7 @@ public class LoginTests
         }
     }
 
-    // J34: a too old client gets the reject screen, a banned one the banned screen with its id; neither reconnects.
+    // A too old client gets the reject screen, a banned one the banned screen with its id; neither reconnects.
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -211,7 +211,7 @@ public class LoginTests
         }
     }
 
-    // J35: the server going away brings the game back to the login screen, connecting; it logs in by itself
+    // The server going away brings the game back to the login screen, connecting; it logs in by itself
     // once the server is back.
     [Fact]
     public void ServerLostAndBackLogsInAgainByItself()
@@ -229,7 +229,7 @@ public class LoginTests
         }
     }
 
-    // J35: no server at the first login: the game keeps trying and logs in once a server is started.
+    // No server at the first login: the game keeps trying and logs in once a server is started.
     [Fact]
     public void NoServerAtStartKeepsRetryingUntilOneStarts()
     {
@@ -253,7 +253,7 @@ public class LoginTests
         }
     }
 
-    // J36: the players-online counter, and the back key on the main menu opening the quit menu that quits.
+    // The players-online counter, and the back key on the main menu opening the quit menu that quits.
     [Fact]
     public void BackKeyOpensTheQuitMenuThatQuits()
     {

@@ -1,4 +1,4 @@
-// Match jobs (JOBS.md J4-J19) played through the start's commands against the server stand-in.
+// Match jobs played through the start's commands against the server stand-in.
 using System;
 using System.Globalization;
 using System.IO;
@@ -81,7 +81,7 @@ public class MatchTests
     [InlineData("DUEL", 2, 2)]
     [InlineData("DEATHMATCH", 3, 3)]
     [InlineData("WARSONG", 4, 4)]
-    public void J4_EachModeStartsTheMatchAndTakesItsFee(string strMode, int iFee, int iHeroes)
+    public void EachModeStartsTheMatchAndTakesItsFee(string strMode, int iFee, int iHeroes)
     {
         using (Play p = new Play(Quiet(s => { s.PracticeFee = 1; s.DuelFee = 2; s.DeathmatchFee = 3; s.WarsongFee = 4; })))
         {
@@ -96,7 +96,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J5_LeavingTheMatchFromTheHudGoesBackToTheMainMenu()
+    public void LeavingTheMatchFromTheHudGoesBackToTheMainMenu()
     {
         StringWriter kLog = new StringWriter();
         using (Play p = new Play(Quiet(s => s.Log = TextWriter.Synchronized(kLog))))
@@ -111,7 +111,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J5_CancellingMatchmakingHidesTheSearchAndRefundsTheFee()
+    public void CancellingMatchmakingHidesTheSearchAndRefundsTheFee()
     {
         using (Play p = new Play(Quiet(s => s.BotFillSeconds = 60)))
         {
@@ -128,13 +128,13 @@ public class MatchTests
     }
 
     [Fact]
-    public void J7_TappingTheGroundWalksTheHeroThereAndTheOtherPlayerSeesIt()
+    public void TappingTheGroundWalksTheHeroThereAndTheOtherPlayerSeesIt()
     {
         CultureInfo kCulture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");   // a comma-decimal device: the wire keeps '.'
         try
         {
-            J7_Walk();
+            Walk();
         }
         finally
         {
@@ -142,7 +142,7 @@ public class MatchTests
         }
     }
 
-    static void J7_Walk()
+    static void Walk()
     {
         using (Play p = new Play(Quiet(s => s.BotFillSeconds = 30)))
         using (Peer pBob = DuelWithPeer(p))
@@ -166,7 +166,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J8_TargetsAreChosenByTapOrCycledAndHidden()
+    public void TargetsAreChosenByTapOrCycledAndHidden()
     {
         using (Play p = new Play(Quiet()))
         {
@@ -184,7 +184,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J9_J13_FrostboltShowsTheCastBarThenItsProjectileHurtsTheBot()
+    public void FrostboltShowsTheCastBarThenItsProjectileHurtsTheBot()
     {
         using (Play p = new Play(Quiet()))
         {
@@ -203,7 +203,7 @@ public class MatchTests
     [Theory]
     [InlineData("OnFiremageClick")]      // SHAMAN FLAME_BLAST: resolved by the server
     [InlineData("OnFrostWizardClick")]   // WIZARD ICE_LANCE: the client's projectile reports the hit
-    public void J10_AnInstantSpellHurtsTheBotAndStartsTheSlotCooldown(string strClass)
+    public void AnInstantSpellHurtsTheBotAndStartsTheSlotCooldown(string strClass)
     {
         using (Play p = new Play(Quiet()))
         {
@@ -220,7 +220,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J11_RingOfFrostPlacedByTapFreezesTheBotInIt()
+    public void RingOfFrostPlacedByTapFreezesTheBotInIt()
     {
         using (Play p = new Play(Quiet(s => s.LevelToUnlockSkill3 = 0)))
         {
@@ -238,7 +238,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J12_UnstableChargeHitsEveryEnemyInItsArea()
+    public void UnstableChargeHitsEveryEnemyInItsArea()
     {
         using (Play p = new Play(Quiet(s => s.LevelToUnlockSkill3 = 0)))
         {
@@ -253,7 +253,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J14_IceBarrierShieldsThePlayer()
+    public void IceBarrierShieldsThePlayer()
     {
         using (Play p = new Play(Quiet(s => s.LevelToUnlockSkill5 = 0)))
         {
@@ -266,7 +266,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J15_WalkingOntoABonusTakesItAndTheServerAppliesIt()
+    public void WalkingOntoABonusTakesItAndTheServerAppliesIt()
     {
         using (Play p = new Play(Quiet(s => { s.BonusSeconds = 1; s.ManaRegenSeconds = 600; })))
         {
@@ -289,7 +289,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J16_J33_TheBotKillsThePlayerWhoSeesTheTimerAndRespawnsAtItsSpawnPoint()
+    public void TheBotKillsThePlayerWhoSeesTheTimerAndRespawnsAtItsSpawnPoint()
     {
         using (Play p = new Play(new Settings { BotPowerPercent = 100000, BotCastSeconds = 1, RespawnSeconds = 3 }))
         {
@@ -307,7 +307,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J17_TheCentreFlagCarriedToTheOwnBaseScoresAPip()
+    public void TheCentreFlagCarriedToTheOwnBaseScoresAPip()
     {
         using (Play p = new Play(Quiet(s => s.FlagRespawnSeconds = 1)))
         {
@@ -331,7 +331,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J18_ChatShowsABalloonOnTheHeroAndReachesTheOtherPlayer()
+    public void ChatShowsABalloonOnTheHeroAndReachesTheOtherPlayer()
     {
         using (Play p = new Play(Quiet(s => s.BotFillSeconds = 30)))
         using (Peer pBob = DuelWithPeer(p))
@@ -344,7 +344,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J19_TheResultsShowTheRewardsAndTheMenuThenMatchesTheServer()
+    public void TheResultsShowTheRewardsAndTheMenuThenMatchesTheServer()
     {
         // the draw's 13 gold is not a multiple of 5; its XP takes the wizard from level 1 to 3 (10 + 20), the level of skill 4
         using (Play p = new Play(Quiet(s => { s.MatchSeconds = 6; s.DuelReward = 26; s.XpDraw = 30; s.ExpNextRateBase = 10; s.LevelToUnlockSkill3 = 2; s.LevelToUnlockSkill4 = 3; })))

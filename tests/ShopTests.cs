@@ -1,4 +1,4 @@
-// Shop jobs (JOBS.md J20, J21, J23, J3, J24, J25): gold purchases, skill upgrades, money purchases with the
+// Shop jobs: gold purchases, skill upgrades, money purchases with the
 // billing stand-in unpaid and paid, chests and free gold, through the start's commands.
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -35,7 +35,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void J20_BuyingAnXpPotionWithGoldChargesItAndShowsThePot()
+    public void BuyingAnXpPotionWithGoldChargesItAndShowsThePot()
     {
         using (Play p = new Play())
         {
@@ -50,9 +50,9 @@ public class ShopTests
         }
     }
 
-    // J22: the unlocked potions are announced once, over the main menu; a potion chosen for a match is used by it.
+    // The unlocked potions are announced once, over the main menu; a potion chosen for a match is used by it.
     [Fact]
-    public void J22_UnlockedPotionsAreAnnouncedOnceAndAChosenPotionIsUsed()
+    public void UnlockedPotionsAreAnnouncedOnceAndAChosenPotionIsUsed()
     {
         using (Play p = new Play())
         {
@@ -74,7 +74,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void J21_UpgradingASkillRaisesItsLevelAndChargesGold()
+    public void UpgradingASkillRaisesItsLevelAndChargesGold()
     {
         using (Play p = new Play())
         {
@@ -122,7 +122,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void J23_UnpaidMoneyPurchasesFailAndChangeNothing()
+    public void UnpaidMoneyPurchasesFailAndChangeNothing()
     {
         using (Play p = new Play(new Settings { UnlockedWarlock = false }))
         {
@@ -148,7 +148,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void J23_PaidGoldPackIsRefusedByTheServerAndGrantsNothing()
+    public void PaidGoldPackIsRefusedByTheServerAndGrantsNothing()
     {
         using (Play p = new Play())
         {
@@ -163,7 +163,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void J24_FreeDailyChestAndAnOwnedChestShowTheirPrize()
+    public void FreeDailyChestAndAnOwnedChestShowTheirPrize()
     {
         using (Play p = new Play())
         {
@@ -194,7 +194,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void J25_FreeGoldIsCreditedOnceAndThenWaitsForItsTimer()
+    public void FreeGoldIsCreditedOnceAndThenWaitsForItsTimer()
     {
         using (Play p = new Play())
         {

@@ -1,4 +1,4 @@
-// Quests, leaderboards and friends (JOBS.md J26, J27, J28, J6) through the start's commands; friends with a
+// Quests, leaderboards and friends through the start's commands; friends with a
 // second player as a raw client of the server stand-in.
 using System;
 using System.Linq;
@@ -40,7 +40,7 @@ public class SocialTests
     // ---------------------------------------------------------------- quests
 
     [Fact]
-    public void J26_QuestsAreRefreshedWhenTheirTimeIsUp()
+    public void QuestsAreRefreshedWhenTheirTimeIsUp()
     {
         using (Play p = new Play(new Settings { QuestRefreshSeconds = 2 }))
         {
@@ -56,7 +56,7 @@ public class SocialTests
     }
 
     [Fact]
-    public void J26_CompletingAQuestPaysItThenTheSpecialRewardPays()
+    public void CompletingAQuestPaysItThenTheSpecialRewardPays()
     {
         Server pServer = new Server(new Settings { QuestSpecialRewardPoints = 20 });
         pServer.Start();
@@ -130,7 +130,7 @@ public class SocialTests
     // ---------------------------------------------------------------- leaderboards
 
     [Fact]
-    public void J27_LeaderboardsShowAHundredRowsWithThePlayersMarked()
+    public void LeaderboardsShowAHundredRowsWithThePlayersMarked()
     {
         using (Play p = new Play())
         using (Peer pAnn = Player2("ann00000000000", "Ann", "A11111"))
@@ -157,7 +157,7 @@ public class SocialTests
     // ---------------------------------------------------------------- friends
 
     [Fact]
-    public void J28_AFriendAddedByTokenShowsOnlineWithNicknameMottoAndRank()
+    public void AFriendAddedByTokenShowsOnlineWithNicknameMottoAndRank()
     {
         using (Play p = new Play())
         using (Peer pBob = Player2("bob00000000000", "Bob", "B12345", "wizards rule"))
@@ -172,7 +172,7 @@ public class SocialTests
     }
 
     [Fact]
-    public void J6_InvitingAFriendReachesHimAndHisRefusalIsShown()
+    public void InvitingAFriendReachesHimAndHisRefusalIsShown()
     {
         using (Play p = new Play())
         using (Peer pBob = Player2("bob00000000000", "Bob", "B12345"))
@@ -193,7 +193,7 @@ public class SocialTests
     }
 
     [Fact]
-    public void J6_AFriendsInviteDeclinedTellsHimAndAcceptedStartsTheMatchForBoth()
+    public void AFriendsInviteDeclinedTellsHimAndAcceptedStartsTheMatchForBoth()
     {
         using (Play p = new Play())
         using (Peer pBob = Player2("bob00000000000", "Bob", "B12345"))
@@ -216,7 +216,7 @@ public class SocialTests
     }
 
     [Fact]
-    public void J28_FriendsAddedStayAndFriendsRemovedAreGoneAfterARestart()
+    public void FriendsAddedStayAndFriendsRemovedAreGoneAfterARestart()
     {
         string strFolder;
         using (Play p = new Play())

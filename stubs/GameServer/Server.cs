@@ -1,5 +1,5 @@
 // Stand-in for the game's server, which can't be had: a plain console server on 127.0.0.1:15150 that speaks
-// docs/PROTOCOL.md (client -> server: concatenated "{<type><fields joined by _>}"; server -> client: one message a
+// the game's wire protocol (client -> server: concatenated "{<type><fields joined by _>}"; server -> client: one message a
 // frame, 4-byte little-endian length + ASCII payload, field 0 an integer, never a trailing "_"). It keeps each
 // player's record in memory by UDID, answers the menu requests and runs matches with its own simple rules.
 //
@@ -10,8 +10,8 @@
 //   server.FindPlayer(udid)         // the PlayerRecord kept for that UDID (or null)
 //   server.Stop();                  // closes every connection and stops
 //
-// Choices beyond PROTOCOL.md:
-// - Casts: skills.json's SkillCastType decides who resolves a skill (data-notes): Cast and InstantRequireEndCast by the
+// Choices beyond the protocol:
+// - Casts: skills.json's SkillCastType decides who resolves a skill: Cast and InstantRequireEndCast by the
 //   clients' SKILL_HIT after END_CAST (hits de-duplicated per cast, target and reporter; MAGIC_MISSILE two a cast;
 //   accepted for 15 s), Instant by the server (SKILL_HIT at once, cooldown in its field 6). Damage, heals, cast
 //   times, cooldowns and effect times are the server's own table (Data.cs). FIREBOLT hits make THUNDERBOLT ready and
