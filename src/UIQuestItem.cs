@@ -72,7 +72,7 @@ public class UIQuestItem : MonoBehaviour
     public void CompletedQuestFeedback()
     {
         Debug.LogError("CompletedQuestFeedback");
-        m_pQuest.Status = 2;
+        m_pQuest.Status = QUEST_COLLECTED;
 
         int iTotalGold = m_pQuest.Data.RewardGold;
 
