@@ -18,14 +18,14 @@ public class UIQuests : MonoBehaviour
 
     public void OnShow()
     {
-        Quest[] every_quest = GameManager.Instance.GetQuests();
+        Quest[] pQuests = GameManager.Instance.GetQuests();
         // Exactly three quest slots are shown; with fewer than three quests the panel keeps its
         // previous contents.
-        if (every_quest.Length < 3) return;
+        if (pQuests.Length < 3) return;
 
-        QuestItem01.Setup(every_quest[0]);
-        QuestItem02.Setup(every_quest[1]);
-        QuestItem03.Setup(every_quest[2]);
+        QuestItem01.Setup(pQuests[0]);
+        QuestItem02.Setup(pQuests[1]);
+        QuestItem03.Setup(pQuests[2]);
 
         RefreshTexts();
         RefreshSpecialReward();
