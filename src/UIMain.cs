@@ -403,10 +403,10 @@ public class UIMain : MonoBehaviour
         RefreshCharLocked();
         RatingText.text = GameManager.Instance.ThePlayer.PlayerRating + "";
 
-        var iRankData = GameManager.Instance.GetThePlayerRankData();
-        this.RankIcon.sprite = iRankData.RankIcon;
-        this.RankNameText.text = iRankData.RankName;
-        this.RankNameText.color = iRankData.RankNameColor;
+        var pRankData = GameManager.Instance.GetThePlayerRankData();
+        this.RankIcon.sprite = pRankData.RankIcon;
+        this.RankNameText.text = pRankData.RankName;
+        this.RankNameText.color = pRankData.RankNameColor;
 
         // Below class level 10 the level panel is shown; from level 10 on, the rating panel
         // replaces it.
