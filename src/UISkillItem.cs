@@ -36,23 +36,23 @@ public class UISkillItem : MonoBehaviour
 	
 	}
 
-    public void Setup(Skill.SkillTypes eSkill, int irequiredLevel = 0)
+    public void Setup(Skill.SkillTypes eSkill, int iRequiredLevel = 0)
     {
         UpgradeEffect.SetActive(false);
         // The required level is registered with Skill before any lookups, so IsUpgradable and the
         // cost shown below can use it.
-        Skill.SetRequiredPlayerLevel(eSkill, irequiredLevel);
+        Skill.SetRequiredPlayerLevel(eSkill, iRequiredLevel);
 
         m_eSkill = eSkill;
-        Skill mSkill = GameManager.Instance.GetSkill(eSkill);
+        Skill pSkill = GameManager.Instance.GetSkill(eSkill);
 
         UnlockedState.SetActive(true);
         LockedState.SetActive(false);
 
-        SkillIcon.sprite = mSkill.SkillIcon;
-        SkillNameText.text = mSkill.SkillName;
-        SkillDescText.text = mSkill.SkillDesc;
-        SkillDescBottomText.text = mSkill.SkillDescBottom;
+        SkillIcon.sprite = pSkill.SkillIcon;
+        SkillNameText.text = pSkill.SkillName;
+        SkillDescText.text = pSkill.SkillDesc;
+        SkillDescBottomText.text = pSkill.SkillDescBottom;
 
         UpgradableState.SetActive(Skill.IsUpgradable(eSkill));
         SkillUpgradeCostText.text = "" + Skill.GetUpgradeCost(eSkill);
@@ -65,40 +65,40 @@ public class UISkillItem : MonoBehaviour
         // Bonuses grow with the displayed level; at stored level 2 with 5% per level the text
         // reads "POWER +15%".
         float powAdd = GameManager.SKILLS_POWER_ADD_PER_LEVEL * (iSkillLevel + 1);
-        float cdReducation = GameManager.SKILLS_CD_REDUCTION_PER_LEVEL * (iSkillLevel + 1);
+        float cdReduction = GameManager.SKILLS_CD_REDUCTION_PER_LEVEL * (iSkillLevel + 1);
         string finalText = "";
 
-        if (mSkill.SkillLevelCountsForPower)
+        if (pSkill.SkillLevelCountsForPower)
             finalText += "POWER +" + powAdd.ToString("F0") + "%";
 
         // A space is added only when both the power part and the cooldown part will appear.
-        if (mSkill.HasCooldown)
-            if (mSkill.SkillLevelCountsForCooldown)
-                if (mSkill.SkillLevelCountsForPower)
+        if (pSkill.HasCooldown)
+            if (pSkill.SkillLevelCountsForCooldown)
+                if (pSkill.SkillLevelCountsForPower)
                     finalText += " ";
 
-        if (mSkill.HasCooldown)
-            if (mSkill.SkillLevelCountsForCooldown)
-                finalText += "CD REDUCED " + cdReducation.ToString("F0") + "%";
+        if (pSkill.HasCooldown)
+            if (pSkill.SkillLevelCountsForCooldown)
+                finalText += "CD REDUCED " + cdReduction.ToString("F0") + "%";
 
         SkillPowAndCDIncreasesText.text = finalText;
 
-        SkillNameText.color = mSkill.SkillNameColor;      
+        SkillNameText.color = pSkill.SkillNameColor;      
 
         bool bLocked = false;
 
         // A required level of 0 never locks the skill, because the check below also requires
-        // irequiredLevel > 0.
-        if (GameManager.Instance.UserData.ClassesDatas[GameManager.Instance.ThePlayer.HeroClass].Level < irequiredLevel)
+        // iRequiredLevel > 0.
+        if (GameManager.Instance.UserData.ClassesDatas[GameManager.Instance.ThePlayer.HeroClass].Level < iRequiredLevel)
             bLocked = true;
 
-        if (irequiredLevel > 0)
+        if (iRequiredLevel > 0)
             if (bLocked)
             {
                 UnlockedState.SetActive(false);
                 LockedState.SetActive(true);
                 UpgradableState.SetActive(false);
-                LockedText.text = "Locked - Requires LV " + irequiredLevel;
+                LockedText.text = "Locked - Requires LV " + iRequiredLevel;
                 SkillNameText.text = "???";
             }
 
