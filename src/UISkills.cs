@@ -29,20 +29,20 @@ public class UISkills : MonoBehaviour
         // Each time the panel opens, the list scrolls back to the top.
         SkillsScroller.verticalNormalizedPosition = 1;
 
-        ClassData mClass = GameManager.Instance.GetClassData(GameManager.Instance.ThePlayer.HeroClass);
-        ClassIcon.sprite = mClass.ClassIcon;
-        ClassNameText.text = mClass.ClassName;
-        ClassDescText.text = mClass.ClassDesc;
+        ClassData pClassData = GameManager.Instance.GetClassData(GameManager.Instance.ThePlayer.HeroClass);
+        ClassIcon.sprite = pClassData.ClassIcon;
+        ClassNameText.text = pClassData.ClassName;
+        ClassDescText.text = pClassData.ClassDesc;
 
         // The first two skills are always available; skills 3 to 5 unlock at their level
         // thresholds.
-        SkillItem_01.Setup(mClass.Skill_01);
-        SkillItem_02.Setup(mClass.Skill_02);
-        SkillItem_03.Setup(mClass.Skill_03, GameManager.LEVEL_TO_UNLOCK_SKILL_3);
-        SkillItem_04.Setup(mClass.Skill_04, GameManager.LEVEL_TO_UNLOCK_SKILL_4);
-        SkillItem_05.Setup(mClass.Skill_05, GameManager.LEVEL_TO_UNLOCK_SKILL_5);
+        SkillItem_01.Setup(pClassData.Skill_01);
+        SkillItem_02.Setup(pClassData.Skill_02);
+        SkillItem_03.Setup(pClassData.Skill_03, GameManager.LEVEL_TO_UNLOCK_SKILL_3);
+        SkillItem_04.Setup(pClassData.Skill_04, GameManager.LEVEL_TO_UNLOCK_SKILL_4);
+        SkillItem_05.Setup(pClassData.Skill_05, GameManager.LEVEL_TO_UNLOCK_SKILL_5);
 
-        ClassDescText.color = mClass.ClassDescColor;
+        ClassDescText.color = pClassData.ClassDescColor;
     }
 
     public void OnCloseClick()
