@@ -39,11 +39,11 @@ public class UIRadarEntity : MonoBehaviour
             return;
         }
 
-		float pDist = Vector3.Distance(GameManager.Instance.ThePlayer.transform.position, target.transform.position);
+		float dist = Vector3.Distance(GameManager.Instance.ThePlayer.transform.position, target.transform.position);
 		
 		// Closer than 6.8 units the target needs no marker, and an invisible target never gets
 		// one.
-		if(pDist < MIN_DIST || target.IsInvisible())
+		if(dist < MIN_DIST || target.IsInvisible())
 		{
 			img.enabled = false;
 			return;
