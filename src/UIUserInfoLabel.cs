@@ -86,6 +86,6 @@ public class UIUserInfoLabel : MonoBehaviour
             return;
         }
 
-        HpBar.fillAmount = (float)m_pHero.Hp / (float)m_pHero.HpMax;
+        HpBar.fillAmount = (float)m_pHero.Hp / m_pHero.HpMax;
     }
 }
