@@ -39,7 +39,7 @@ public class UIShopItem : MonoBehaviour
         if (m_pData.IsInApp)
             SetupForInapp(m_pData.GoldInAppAmount);
         else
-            SetupForSoftPurchase((int)(m_pData.GoldCost));
+            SetupForSoftPurchase(m_pData.GoldCost);
 
 
 
