@@ -25,7 +25,7 @@ public class UISkillSlot : MonoBehaviour
     static float AUTO_TARGET_RANGE = 10;
 
     // Novo modelo
-    static float GLOBAL_CD = 5.0f;
+    static float m_fGlobalCDDuration = 5.0f;
     static float m_fGlobalCDTimer = -1;
     static int m_iGlobalCDFrame = -1;
 
@@ -157,7 +157,7 @@ public class UISkillSlot : MonoBehaviour
     public static void TriggerGlobalCD()
     {
         float time = GameManager.GLOBAL_COOLDOWN + GetRttAdjust();
-        GLOBAL_CD = time;
+        m_fGlobalCDDuration = time;
         m_fGlobalCDTimer = time;
     }
 
@@ -210,7 +210,7 @@ public class UISkillSlot : MonoBehaviour
         CannotCastObject.SetActive(!CanCastSkillSlot());
 
         // Novo cd model
-        if (GLOBAL_CD > 0)
+        if (m_fGlobalCDDuration > 0)
         {
             // The timer is shared by all slots, so only the first slot each frame counts it down.
             if (m_fGlobalCDTimer > 0 && m_iGlobalCDFrame != Time.frameCount)
@@ -219,7 +219,7 @@ public class UISkillSlot : MonoBehaviour
                 m_fGlobalCDTimer -= Time.deltaTime;
             }
 
-            GlobalCooldown.fillAmount = m_fGlobalCDTimer / GLOBAL_CD;
+            GlobalCooldown.fillAmount = m_fGlobalCDTimer / m_fGlobalCDDuration;
         }
 
         // Cooldown controller
