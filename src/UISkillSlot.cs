@@ -536,14 +536,14 @@ public class UISkillSlot : MonoBehaviour
 
         if (enemyTargetToCheck == null || enemyTargetToCheck.IsDead())
         {
-            Collider[] pHeroesInRange = Physics.OverlapSphere(GameManager.Instance.ThePlayer.transform.position, AUTO_TARGET_RANGE);
+            Collider[] pCollidersInRange = Physics.OverlapSphere(GameManager.Instance.ThePlayer.transform.position, AUTO_TARGET_RANGE);
             System.Collections.Generic.List<Hero> pHeroesToTarget = new System.Collections.Generic.List<Hero>();
 
 
 
-            for (int i = 0; i < pHeroesInRange.Length; ++i)
+            for (int i = 0; i < pCollidersInRange.Length; ++i)
             {
-                Hero pHero = pHeroesInRange[i].GetComponent<Hero>();
+                Hero pHero = pCollidersInRange[i].GetComponent<Hero>();
 				if (pHero != null && pHero != GameManager.Instance.ThePlayer && !pHero.IsDead() && pHero.PlayerType != Hero.PlayerTypes.FriendlyPlayer)
                 {
                     pHeroesToTarget.Add(pHero);
