@@ -136,7 +136,7 @@ public class UISkillSlot : MonoBehaviour
 
         Cooldown.fillAmount = 0;
         m_fTriggeredCooldown = -1;
-        m_fCurrentCooldown = 0;;
+        m_fCurrentCooldown = 0;
     }
 
     bool feedbackShown = false;
