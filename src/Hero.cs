@@ -266,7 +266,7 @@ public class Hero: MonoBehaviour
 		}
 		ClassData kClassData = GameManager.Instance.GetClassData(HeroClass);
 		// Instantiate the class
-		m_pCurrentClassModel = (GameObject)GameObject.Instantiate(kClassData.ClassModel, HeroContainer);
+		m_pCurrentClassModel = GameObject.Instantiate(kClassData.ClassModel, HeroContainer);
 		m_pCurrentClassModel.transform.localPosition = Vector3.zero;
 		m_pCurrentClassModel.transform.localRotation = Quaternion.Euler(Vector3.zero);
 
@@ -284,7 +284,7 @@ public class Hero: MonoBehaviour
 			Transform joint = GameUtils.FindChildRecursive(m_pCurrentClassModel.transform, kClassData.RightParticlesJointName);
 			// Cast particles are re-created on the class's joint and start with all children off.
 			// StartCast switches on one child per element.
-			CastParticlesR = ((GameObject)GameObject.Instantiate(GameManager.Instance.CastParticlesPrefab, joint)).transform;
+			CastParticlesR = GameObject.Instantiate(GameManager.Instance.CastParticlesPrefab, joint).transform;
 			CastParticlesR.transform.localPosition = Vector3.zero;
 			CastParticlesR.transform.localRotation = Quaternion.Euler(Vector3.zero);
 			GameUtils.DeactivateChildren(CastParticlesR);
@@ -293,7 +293,7 @@ public class Hero: MonoBehaviour
 		if(!string.IsNullOrEmpty(kClassData.LeftParticlesJointName))
 		{
 			Transform joint = GameUtils.FindChildRecursive(m_pCurrentClassModel.transform, kClassData.LeftParticlesJointName);
-			CastParticlesL = ((GameObject)GameObject.Instantiate(GameManager.Instance.CastParticlesPrefab, joint)).transform;
+			CastParticlesL = GameObject.Instantiate(GameManager.Instance.CastParticlesPrefab, joint).transform;
 			CastParticlesL.transform.localPosition = Vector3.zero;
 			CastParticlesL.transform.localRotation = Quaternion.Euler(Vector3.zero);
 			GameUtils.DeactivateChildren(CastParticlesL);
@@ -1159,7 +1159,7 @@ public class Hero: MonoBehaviour
 		{
 			GameAudioManager.Instance.PlaySoundRangeMinMax("thunder_impact_", 1, 2);
 			EffectsManager.Instance.AddEffect("ThunderboltImpact", this.transform.position);
-			Thunderbolt pThunderBolt = (Thunderbolt)EffectsManager.Instance.AddEffect("Thunderbolt", pFromHero.transform.position + Vector3.up * 1.0f).GetComponent<Thunderbolt>();
+			Thunderbolt pThunderBolt = EffectsManager.Instance.AddEffect("Thunderbolt", pFromHero.transform.position + Vector3.up * 1.0f).GetComponent<Thunderbolt>();
 			pThunderBolt.SetTarget(this.transform);
 		}
 		else if (eSkill == Skill.SkillTypes.TELEPORT)
@@ -1206,7 +1206,7 @@ public class Hero: MonoBehaviour
 		else if (eSkill == Skill.SkillTypes.INCINERATE)
 		{
 			GameAudioManager.Instance.PlaySound("fire_cast");
-			Incinerate incinerate = (Incinerate)EffectsManager.Instance.AddEffect("Incinerate", pFromHero.transform.position + Vector3.up * 1).GetComponent<Incinerate>();
+			Incinerate incinerate = EffectsManager.Instance.AddEffect("Incinerate", pFromHero.transform.position + Vector3.up * 1).GetComponent<Incinerate>();
 			incinerate.SetTarget(this.transform);
 		}
 		else if (eSkill == Skill.SkillTypes.SILENCE)
@@ -1778,7 +1778,7 @@ public class Hero: MonoBehaviour
 	{
 		if (m_iHpMax > 0)
 		{
-			HeroBar.HpBar.fillAmount = (float)m_iHp / (float)m_iHpMax;
+			HeroBar.HpBar.fillAmount = (float)m_iHp / m_iHpMax;
 		}
 
 		if (PlayerType == PlayerTypes.Player)
