@@ -914,10 +914,10 @@ public class Hero: MonoBehaviour
 		m_fStartCastTime = Time.time;
 		StopMoving(true);
 
-		Skill skillA = Skill.GetSkill( eCastSkill );
+		Skill pSkill = Skill.GetSkill( eCastSkill );
 		string skill_data_pos = base.transform.position.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.z.ToString("F2", CultureInfo.InvariantCulture);
 		string skill_data_dir = "0";
-		if(skillA.SkillshotType == Skill.SkillShotTypes.DirectionalRadial)
+		if(pSkill.SkillshotType == Skill.SkillShotTypes.DirectionalRadial)
 		{
 			Vector3 skillDir = (base.transform.position - GameManager.Instance.GetSkillShotPosition()).normalized;
 			skill_data_dir = skillDir.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillDir.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillDir.z.ToString("F2", CultureInfo.InvariantCulture);
@@ -948,8 +948,8 @@ public class Hero: MonoBehaviour
 		
 		Debug.Log("PlayerStartCastClick_Instant");
 
-		Skill skillA = Skill.GetSkill(eInstantSkill);
-		bool canCast = CanCast(skillA.CastableInCC, skillA.CastableInCC_PolyAndFear);
+		Skill pSkill = Skill.GetSkill(eInstantSkill);
+		bool canCast = CanCast(pSkill.CastableInCC, pSkill.CastableInCC_PolyAndFear);
 		if (canCast == false)
 		{
 			UIDebug.LogError("NON POSSO CASTARE!");
@@ -965,12 +965,12 @@ public class Hero: MonoBehaviour
 
 		string skill_data_pos = base.transform.position.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ base.transform.position.z.ToString("F2", CultureInfo.InvariantCulture);
 		string skill_data_dir = "0";
-		if(skillA.SkillshotType == Skill.SkillShotTypes.DirectionalRadial)
+		if(pSkill.SkillshotType == Skill.SkillShotTypes.DirectionalRadial)
 		{
 			Vector3 skillDir = (base.transform.position - GameManager.Instance.GetSkillShotPosition()).normalized;
 			skill_data_dir = skillDir.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillDir.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillDir.z.ToString("F2", CultureInfo.InvariantCulture);
 		}
-		if(skillA.SkillshotType == Skill.SkillShotTypes.Circle)
+		if(pSkill.SkillshotType == Skill.SkillShotTypes.Circle)
 		{
 			Vector3 skillCircle = GameManager.Instance.GetSkillShotPosition();
 			skill_data_pos = skillCircle.x.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillCircle.y.ToString("F2", CultureInfo.InvariantCulture) +"$"+ skillCircle.z.ToString("F2", CultureInfo.InvariantCulture);
@@ -1823,8 +1823,8 @@ public class Hero: MonoBehaviour
 
 	public void ShowHealing( int iAmount )
 	{
-		GameObject pDamage = EffectsManager.Instance.AddEffect("HealText", this.transform.position + Vector3.up * 0.25f);
-		TextMesh[] pTexts = pDamage.GetComponentsInChildren<TextMesh>();
+		GameObject pHealing = EffectsManager.Instance.AddEffect("HealText", this.transform.position + Vector3.up * 0.25f);
+		TextMesh[] pTexts = pHealing.GetComponentsInChildren<TextMesh>();
 		pTexts[0].text = "+"+iAmount;
 		pTexts[1].text = "+"+iAmount;
 	}
@@ -2365,18 +2365,18 @@ public class Hero: MonoBehaviour
 		}
 
 		float fDist = Vector3.Distance(transform.position, m_kDestination);
-		const float iDistMin = 0.08f;
+		const float fDistMin = 0.08f;
 		if (PlayerType != PlayerTypes.Player)
 		{
-			const float iDistMin2 = 0.18f;
-			if (fDist < iDistMin2)
+			const float fDistMinRemote = 0.18f;
+			if (fDist < fDistMinRemote)
 			{
 				StopMoving(false);
 			}
 		}
 		else
 		{
-			if (fDist < iDistMin)
+			if (fDist < fDistMin)
 			{
 				StopMoving(false);
 			}
