@@ -361,8 +361,7 @@ public class Hero: MonoBehaviour
 		m_ePlayerTeam = PlayerTeams.None;
 		PlayerType = PlayerTypes.Player;
 
-		int heroClassInt = kServerData.GetInt(2);
-		SetupClass((HeroClasses)heroClassInt);
+		SetupClass((HeroClasses)kServerData.GetInt(2));
 
 		int iPlayingwithheroId = kServerData.GetInt(0);
 		string strHeroName = kServerData.GetField(1);
@@ -516,8 +515,7 @@ public class Hero: MonoBehaviour
 		// The teleport point is 8 units ahead of where the model faces, written as "x$y$z" with
 		// two decimals.
 		Vector3 kFuturePos = HeroContainer.transform.position + HeroContainer.transform.forward * 8.0f;
-		string str = (kFuturePos.x.ToString("F2", CultureInfo.InvariantCulture) + "$" + kFuturePos.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + kFuturePos.z.ToString("F2", CultureInfo.InvariantCulture));
-		return str;
+		return kFuturePos.x.ToString("F2", CultureInfo.InvariantCulture) + "$" + kFuturePos.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + kFuturePos.z.ToString("F2", CultureInfo.InvariantCulture);
 	}
 
 	public void Teleport( float x, float y, float z )
@@ -2428,7 +2426,6 @@ public class Hero: MonoBehaviour
 		}
 		else
 		{
-			float timeNeeded = fDist / (MoveSpeed);
 			// Above 30 ms the local hero is slowed in proportion to ping, up to 25% at 150 ms. For
 			// example, at 85 ms x = (85-20)/130 = 0.5, so speed becomes MoveSpeed × (1 - 0.125).
 			if(GameManager.Instance.GetRTT() > 30)
@@ -2550,10 +2547,8 @@ public class Hero: MonoBehaviour
 
 	void UpdateAnimSpeed()
 	{
-		float speed = MoveSpeed;
 		// Animation speed grows with move speed. For example, speed 4 gives 0.6 + 0.6 = 1.2.
-		var animSpd = 0.6f + (MoveSpeed * 0.15f);
-		Anim.speed = animSpd;
+		Anim.speed = 0.6f + (MoveSpeed * 0.15f);
 	}
 
 	public void SetTargeted( bool bValue )
