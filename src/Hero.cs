@@ -2764,8 +2764,8 @@ public class Hero: MonoBehaviour
 		// mask decides the result, so an object in between blocks it.
 		if(Physics.Raycast(pWho.transform.position, dir * 10.0f, out hitInfo, 10.0f, GameManager.Instance.HeroAndObjectsMask))
 		{
-			var hit = hitInfo.collider.GetComponent<Hero>();
-			if(hit != null)
+			var pHitHero = hitInfo.collider.GetComponent<Hero>();
+			if(pHitHero != null)
 			{
 				return true;
 			}
