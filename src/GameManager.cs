@@ -80,8 +80,8 @@ public class GameManager : MonoBehaviour {
 
    [SerializeField]
    private WoW_InAppManager m_InappsManager;
-   private string[] ltrs = { "a", "b", "c", "d", "e", "f", "g", "h", "i", "l", "m", "n", "o", "p", "q", "r", "s", "t", "u", "v", "z", "k", "y", "j", "x" };
-   private string[] ltrs2 = { "A", "B", "C", "D", "E", "F", "G", "H", "Z" };
+   private string[] m_aUdidLetters = { "a", "b", "c", "d", "e", "f", "g", "h", "i", "l", "m", "n", "o", "p", "q", "r", "s", "t", "u", "v", "z", "k", "y", "j", "x" };
+   private string[] m_aFriendTokenLetters = { "A", "B", "C", "D", "E", "F", "G", "H", "Z" };
    string m_strCurrentNickname = string.Empty;
    string m_strMotto = string.Empty;
 
@@ -104,7 +104,7 @@ public class GameManager : MonoBehaviour {
 
    bool gameEndedReceived = false;
    bool gameEnded = false;
-   Coroutine m_pGameEndedCouroutine;
+   Coroutine m_pGameEndedCoroutine;
 
    private static readonly System.Security.Cryptography.RNGCryptoServiceProvider m_kSecureRandom = new System.Security.Cryptography.RNGCryptoServiceProvider();
 
@@ -941,25 +941,25 @@ public class GameManager : MonoBehaviour {
    }
 
    private string GenerateUDID() {
-      string strRes = ltrs[SecureRandomRange(0, ltrs.Length)];
+      string strRes = m_aUdidLetters[SecureRandomRange(0, m_aUdidLetters.Length)];
       strRes += SecureRandomRange(0, 9);
-      strRes += ltrs[SecureRandomRange(0, ltrs.Length)];
+      strRes += m_aUdidLetters[SecureRandomRange(0, m_aUdidLetters.Length)];
       strRes += SecureRandomRange(0, 9);
-      strRes += ltrs[SecureRandomRange(0, ltrs.Length)];
+      strRes += m_aUdidLetters[SecureRandomRange(0, m_aUdidLetters.Length)];
       strRes += SecureRandomRange(0, 9);
-      strRes += ltrs[SecureRandomRange(0, ltrs.Length)];
+      strRes += m_aUdidLetters[SecureRandomRange(0, m_aUdidLetters.Length)];
       strRes += SecureRandomRange(0, 9);
-      strRes += ltrs[SecureRandomRange(0, ltrs.Length)];
+      strRes += m_aUdidLetters[SecureRandomRange(0, m_aUdidLetters.Length)];
       strRes += SecureRandomRange(0, 9);
-      strRes += ltrs[SecureRandomRange(0, ltrs.Length)];
+      strRes += m_aUdidLetters[SecureRandomRange(0, m_aUdidLetters.Length)];
       strRes += SecureRandomRange(0, 9);
-      strRes += ltrs[SecureRandomRange(0, ltrs.Length)];
+      strRes += m_aUdidLetters[SecureRandomRange(0, m_aUdidLetters.Length)];
       strRes += SecureRandomRange(0, 9);
       return strRes;
    }
 
    private string GenerateFriendToken() {
-      string strRes = GameUtils.Random<string>(ltrs2);
+      string strRes = GameUtils.Random<string>(m_aFriendTokenLetters);
       strRes += UnityEngine.Random.Range(0, 10);
       strRes += UnityEngine.Random.Range(0, 10);
       strRes += UnityEngine.Random.Range(0, 10);
@@ -1023,8 +1023,8 @@ public class GameManager : MonoBehaviour {
 
       HideRespawnMenu();
 
-      if (m_pGameEndedCouroutine == null) {
-         m_pGameEndedCouroutine = StartCoroutine(GameEndedDelayed());
+      if (m_pGameEndedCoroutine == null) {
+         m_pGameEndedCoroutine = StartCoroutine(GameEndedDelayed());
       }
    }
 
@@ -1831,9 +1831,9 @@ public class GameManager : MonoBehaviour {
       Debug.LogWarning("OnMatchStart id_room =" + iID + " gameplay = " + eGameplay + " users = " + strHeroes);
       UIDebug.Log("OnMatchStart id_room =" + iID + " gameplay = " + eGameplay + " users = " + strHeroes);
 
-      if (m_pGameEndedCouroutine != null) {
-         StopCoroutine(m_pGameEndedCouroutine);
-         m_pGameEndedCouroutine = null;
+      if (m_pGameEndedCoroutine != null) {
+         StopCoroutine(m_pGameEndedCoroutine);
+         m_pGameEndedCoroutine = null;
       }
 
       HideRespawnMenu();
@@ -2024,15 +2024,15 @@ public class GameManager : MonoBehaviour {
       }
    }
 
-   float m_fSecondsTimer = 99.0f;
+   float m_fFreeGoldSecondsTimer = 99.0f;
    void UpdateFreeGoldTimer() {
       if (!IsConnected()) {
          return;
       }
 
-      m_fSecondsTimer += Time.deltaTime;
-      if (m_fSecondsTimer >= 1.0f) {
-         m_fSecondsTimer = 0.0f;
+      m_fFreeGoldSecondsTimer += Time.deltaTime;
+      if (m_fFreeGoldSecondsTimer >= 1.0f) {
+         m_fFreeGoldSecondsTimer = 0.0f;
          PlayerData.FreeGoldSecondsLeft--;
          ShopPanel.FreeGoldButton.UpdateTimerText(PlayerData.FreeGoldSecondsLeft);
       }
@@ -3433,7 +3433,7 @@ public class GameManager : MonoBehaviour {
    }
 
    private bool finishedCoroutine = false;
-   private Coroutine m_pCo;
+   private Coroutine m_pMatchmakingCoroutine;
 
    public void RequestMatchClick(GameplayTypes eGameplay) {
       if (eGameplay == GameplayTypes.PRACTICE && MIN_LEVEL_FOR_PRACTICE > 0 && GetCurrentHeroClassData().Level >= MIN_LEVEL_FOR_PRACTICE) {
@@ -3456,15 +3456,15 @@ public class GameManager : MonoBehaviour {
       }
 
       finishedCoroutine = false;
-      if (m_pCo != null) {
-         StopCoroutine(m_pCo);
+      if (m_pMatchmakingCoroutine != null) {
+         StopCoroutine(m_pMatchmakingCoroutine);
       }
 
       ClosePanel(GameModePanel.gameObject);
       Debug.Log("RequestMatchClick " + eGameplay);
       MainMenu.ShowFindingMatch();
       ChangeEnvironment(eGameplay, Instance.GetCurrentMapName());
-      m_pCo = StartCoroutine(MatchmakingDelayed());
+      m_pMatchmakingCoroutine = StartCoroutine(MatchmakingDelayed());
    }
 
    IEnumerator MatchmakingDelayed() {
@@ -3487,12 +3487,12 @@ public class GameManager : MonoBehaviour {
 
    public void OnLeaveClick() {
       LeaveMatch();
-      if (m_pCo != null) {
-         StopCoroutine(m_pCo);
+      if (m_pMatchmakingCoroutine != null) {
+         StopCoroutine(m_pMatchmakingCoroutine);
       }
 
       GameAudioManager.Instance.PlaySound("click_close", 0.8f);
-      m_pCo = null;
+      m_pMatchmakingCoroutine = null;
       MainMenu.HideFindingMatch();
    }
 
