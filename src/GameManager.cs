@@ -1273,12 +1273,12 @@ public class GameManager : MonoBehaviour {
    }
 
    public void SendStartCast(Skill.SkillTypes eSpell, Hero pTarget, bool bRequireTarget, string skill_pos, string skill_dir, string hero_pos) {
-      int id_target = -1;
+      int iTarget = -1;
       if (pTarget != null) {
-         id_target = pTarget.HeroID;
+         iTarget = pTarget.HeroID;
       }
 
-      UIDebug.Log("sending start cast " + eSpell + " target is " + id_target);
+      UIDebug.Log("sending start cast " + eSpell + " target is " + iTarget);
 
       if (pTarget == null && bRequireTarget) {
          UIDebug.Log("SendStartCast -> target is null !!! , is required for skill --> " + eSpell);
@@ -1286,7 +1286,7 @@ public class GameManager : MonoBehaviour {
       }
 
       string strData = m_pClient.ID + "_" +
-                       id_target + "_" + (int)eSpell + "_" + skill_pos + "_" + skill_dir + "_" + hero_pos;
+                       iTarget + "_" + (int)eSpell + "_" + skill_pos + "_" + skill_dir + "_" + hero_pos;
 
       MsgPacket kCast = new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.START_CAST, strData);
       m_pClient.SendToServer(kCast);
@@ -1302,10 +1302,10 @@ public class GameManager : MonoBehaviour {
       Vector3 skillshot_position = Vector3.zero;
       if (!string.IsNullOrEmpty(skillshot_position_data)) {
          if (skillshot_position_data.Contains("$")) {
-            string[] arr = skillshot_position_data.Split(new char[] {'$'});
-            float px = float.Parse(arr[0], CultureInfo.InvariantCulture);
-            float py = float.Parse(arr[1], CultureInfo.InvariantCulture);
-            float pz = float.Parse(arr[2], CultureInfo.InvariantCulture);
+            string[] aCoords = skillshot_position_data.Split(new char[] {'$'});
+            float px = float.Parse(aCoords[0], CultureInfo.InvariantCulture);
+            float py = float.Parse(aCoords[1], CultureInfo.InvariantCulture);
+            float pz = float.Parse(aCoords[2], CultureInfo.InvariantCulture);
             skillshot_position = new Vector3(px, py, pz);
          }
       }
@@ -1533,8 +1533,8 @@ public class GameManager : MonoBehaviour {
       UIDebug.Log("Connected to instance " + CurrentHost);
       GLOBAL_COOLDOWN = kData.GetFloat(4);
 
-      bool login_check = kData.GetInt(5) > 0;
-      int free_gold = kData.GetInt(6);
+      bool bDailyRewardAvailable = kData.GetInt(5) > 0;
+      int iFreeGoldSecondsLeft = kData.GetInt(6);
 
       FREE_GOLD_AMOUNT = kData.GetInt(7);
       PRACTICE_GOLD_FEE = kData.GetInt(8);
@@ -1561,11 +1561,11 @@ public class GameManager : MonoBehaviour {
       WARSONG_GOLD_REWARD = kData.GetInt(25);
       WARSONG_REQUIRED_MATCHES = kData.GetInt(26);
 
-      PlayerData.DailyRewardAvailable = login_check;
-      PlayerData.FreeGoldSecondsLeft = free_gold;
+      PlayerData.DailyRewardAvailable = bDailyRewardAvailable;
+      PlayerData.FreeGoldSecondsLeft = iFreeGoldSecondsLeft;
       ShopPanel.FreeGoldButton.UpdateTimerText(PlayerData.FreeGoldSecondsLeft);
 
-      if (login_check) {
+      if (bDailyRewardAvailable) {
          Debug.LogWarning(">>>>>>>>>>>>> DAILY REWARD IS AVAILABLE!");
       }
 
@@ -1700,14 +1700,14 @@ public class GameManager : MonoBehaviour {
       for (int i = 0; i < users.Length - 1; i++) {
          string[] userdata = users[i].Split(new char[] { '$' });
          string strNickname = userdata[0];
-         int user_id = int.Parse(userdata[1]);
+         int iUserID = int.Parse(userdata[1]);
          Hero.HeroClasses eClass = (Hero.HeroClasses)int.Parse(userdata[2]);
          Hero.PlayerTeams eTeam = (Hero.PlayerTeams)int.Parse(userdata[3]);
          int iPositionIndex = int.Parse(userdata[4]);
          int iRank = int.Parse(userdata[5]);
 
          Debug.LogWarning("player team is " + eTeam);
-         if (user_id == m_pClient.ID) {
+         if (iUserID == m_pClient.ID) {
             ThePlayer.Rank = iRank;
             ThePlayer.SetTeam(eTeam);
             ThePlayer.SetName(Nickname);
@@ -1717,11 +1717,11 @@ public class GameManager : MonoBehaviour {
             SetStartPosition(ThePlayer, iPositionIndex);
          } else {
             Hero pHero = ((GameObject)GameObject.Instantiate(HeroPrefab, Vector3.zero, Quaternion.identity)).GetComponent<Hero>();
-            pHero.Initialize(strNickname, user_id, eClass, eTeam, iRank);
+            pHero.Initialize(strNickname, iUserID, eClass, eTeam, iRank);
             m_kHeroes.Add(pHero);            
             SetStartPosition(pHero, iPositionIndex);
 
-            UIDebug.Log("added hero with id " + user_id + " class = " + eClass + " team = " + eTeam);
+            UIDebug.Log("added hero with id " + iUserID + " class = " + eClass + " team = " + eTeam);
          }
       }
 
@@ -1816,20 +1816,20 @@ public class GameManager : MonoBehaviour {
       lastGameUpdateReceived = Time.time;
       gameEndedReceived = false;
       gameEnded = false;
-      int iID = kData.GetInt(1);
+      int iRoomID = kData.GetInt(1);
       GameplayTypes eGameplay = (GameplayTypes)kData.GetInt(2);
       string strHeroes = kData.GetField(3);
-      int points_to_win = kData.GetInt(4);
-      GameHUD.ScoreCounterPlayer.Init(points_to_win);
-      GameHUD.ScoreCounterEnemy.Init(points_to_win);
+      int iPointsToWin = kData.GetInt(4);
+      GameHUD.ScoreCounterPlayer.Init(iPointsToWin);
+      GameHUD.ScoreCounterEnemy.Init(iPointsToWin);
       GameHUD.ResetPoints();
       ThePlayer.ResetKillsAndDeaths();
       GameResultsMenu.SaveInfoForReward(GetCurrentHeroClassData().Exp, GetCurrentHeroClassData().ExpNext, GetCurrentHeroClassData().Level ,ThePlayer.Rank);
       Instance.ChangeEnvironment(eGameplay, m_strCurrentEnv);
 
       ThePlayer.gameObject.SetActive(true);
-      Debug.LogWarning("OnMatchStart id_room =" + iID + " gameplay = " + eGameplay + " users = " + strHeroes);
-      UIDebug.Log("OnMatchStart id_room =" + iID + " gameplay = " + eGameplay + " users = " + strHeroes);
+      Debug.LogWarning("OnMatchStart id_room =" + iRoomID + " gameplay = " + eGameplay + " users = " + strHeroes);
+      UIDebug.Log("OnMatchStart id_room =" + iRoomID + " gameplay = " + eGameplay + " users = " + strHeroes);
 
       if (m_pGameEndedCoroutine != null) {
          StopCoroutine(m_pGameEndedCoroutine);
@@ -1870,31 +1870,31 @@ public class GameManager : MonoBehaviour {
    public void RequestMatch() {
       Debug.Log("RequestMatch : " + m_eCurrentGameplay + " with nick " + ThePlayer.Nickname);
 
-      string[] arr = new string[3];
+      string[] aPotFlags = new string[3];
 
       MainMenu.SelectedPot1 = GameModePanel.PotSelection_Xp.IsSelected() && PlayerData.PotXp > 0;
       MainMenu.SelectedPot2 = GameModePanel.PotSelection_Hp.IsSelected() && PlayerData.PotHp > 0;
       MainMenu.SelectedPot3 = GameModePanel.PotSelection_Pw.IsSelected() && PlayerData.PotPw > 0;
 
       if (MainMenu.SelectedPot1) {
-         arr[0] = "1";
+         aPotFlags[0] = "1";
       } else {
-         arr[0] = "0";
+         aPotFlags[0] = "0";
       }
 
       if (MainMenu.SelectedPot2) {
-         arr[1] = "1";
+         aPotFlags[1] = "1";
       } else {
-         arr[1] = "0";
+         aPotFlags[1] = "0";
       }
 
       if (MainMenu.SelectedPot3) {
-         arr[2] = "1";
+         aPotFlags[2] = "1";
       } else {
-         arr[2] = "0";
+         aPotFlags[2] = "0";
       }
 
-      string data = arr[0] + arr[1] + arr[2];
+      string data = aPotFlags[0] + aPotFlags[1] + aPotFlags[2];
 
       MsgPacket kCast = new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.MATCH_REQUEST,
             m_pClient.ID + "_" + m_eCurrentGameplay + "_" + ThePlayer.Nickname + "_" + ThePlayer.HeroClass + "_" + data);
@@ -1909,17 +1909,17 @@ public class GameManager : MonoBehaviour {
    }
 
    private void OnMatchLeft(MsgPacket kData) {
-      int id_whoLeft = kData.ClientID();
-      Debug.Log("OnMatchLeft -> id_whoLeft = " + id_whoLeft);
-      if (id_whoLeft == m_pClient.ID) {
+      int iWhoLeft = kData.ClientID();
+      Debug.Log("OnMatchLeft -> id_whoLeft = " + iWhoLeft);
+      if (iWhoLeft == m_pClient.ID) {
          gameplayStarted = false;
-         Debug.Log("You have left the match! " + id_whoLeft);
+         Debug.Log("You have left the match! " + iWhoLeft);
          if (ThePlayer.IsPlaying) {
             ClearStage();
          }
       } else {
-         Debug.Log("Your opponent left the match! " + id_whoLeft);
-         DestroyPlayer(id_whoLeft);
+         Debug.Log("Your opponent left the match! " + iWhoLeft);
+         DestroyPlayer(iWhoLeft);
       }
    }
 
@@ -2001,12 +2001,12 @@ public class GameManager : MonoBehaviour {
          return;
       }
 
-      float ui_x = float.Parse(kData.GetField(1), CultureInfo.InvariantCulture);
-      float ui_z = float.Parse(kData.GetField(2), CultureInfo.InvariantCulture);
+      float fX = float.Parse(kData.GetField(1), CultureInfo.InvariantCulture);
+      float fZ = float.Parse(kData.GetField(2), CultureInfo.InvariantCulture);
       int iMSDeltaTime = kData.GetInt(3);
       Hero pHero = GetHero(iWho);
       if (pHero != null) {
-         pHero.Move(new Vector3(ui_x, pHero.transform.position.y, ui_z), iMSDeltaTime);
+         pHero.Move(new Vector3(fX, pHero.transform.position.y, fZ), iMSDeltaTime);
       }
    }
 
@@ -2290,10 +2290,10 @@ public class GameManager : MonoBehaviour {
             fearPosTimer = Time.time;
             fearPosNext = UnityEngine.Random.Range(0.6f, 1.5f);
 
-            Vector3 v = ThePlayer.transform.position;
-            v = v + new Vector3(UnityEngine.Random.Range(-5.0f, 5.0f), 0.0f, UnityEngine.Random.Range(-5.0f, 5.0f));
+            Vector3 vFearDestination = ThePlayer.transform.position;
+            vFearDestination = vFearDestination + new Vector3(UnityEngine.Random.Range(-5.0f, 5.0f), 0.0f, UnityEngine.Random.Range(-5.0f, 5.0f));
 
-            ThePlayer.Move(v, -1.0f);
+            ThePlayer.Move(vFearDestination, -1.0f);
          }
 
          return;
@@ -2309,11 +2309,11 @@ public class GameManager : MonoBehaviour {
 
       bool tap = Input.GetMouseButtonDown(0);
       if (Input.GetMouseButton(0)) {
-         PointerEventData p = new PointerEventData(EventSystem.current);
-         p.position = Input.mousePosition;
-         List<RaycastResult> z = new List<RaycastResult>();
-         EventSystem.current.RaycastAll(p, z);
-         if (z.Count > 0) {           
+         PointerEventData pPointerData = new PointerEventData(EventSystem.current);
+         pPointerData.position = Input.mousePosition;
+         List<RaycastResult> pUIHits = new List<RaycastResult>();
+         EventSystem.current.RaycastAll(pPointerData, pUIHits);
+         if (pUIHits.Count > 0) {           
             AvoidInputFor(0.05f);
             return;
          }
@@ -2760,15 +2760,15 @@ public class GameManager : MonoBehaviour {
    }
 
    void OnFriendMatchRequest(MsgPacket kData) {
-      string tkn = kData.GetField(1);
-      FriendData pRequester = FriendsManager.Instance.GetFriend(tkn);
+      string strToken = kData.GetField(1);
+      FriendData pRequester = FriendsManager.Instance.GetFriend(strToken);
 
       if (pRequester == null) {
          if (FriendsManager.Instance.GetFriendsCount() < FriendsManager.MAX_FRIENDS) {
-            pRequester = FriendsManager.Instance.AddNewFriend(tkn);
+            pRequester = FriendsManager.Instance.AddNewFriend(strToken);
          } else {
             if (m_pClient != null) {
-               m_pClient.SendToServer(new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.FRIEND_MATCH_REQUEST_DECLINE, (m_pClient.ID + "_" + tkn + "_" + GameManager.FRIEND_TOKEN)));
+               m_pClient.SendToServer(new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.FRIEND_MATCH_REQUEST_DECLINE, (m_pClient.ID + "_" + strToken + "_" + GameManager.FRIEND_TOKEN)));
             }
             return;
          }
@@ -2779,7 +2779,7 @@ public class GameManager : MonoBehaviour {
          return;
       }
 
-      Debug.Log("OnFriendMatchRequest " + tkn);
+      Debug.Log("OnFriendMatchRequest " + strToken);
       FriendsManager.Instance.PushMatchRequest(pRequester);
       GameManager.Instance.FriendsPanel.RefreshItems();
    }
@@ -2821,8 +2821,8 @@ public class GameManager : MonoBehaviour {
          return;
       }
 
-      string tkn = kData.GetField(1);
-      FriendData pAccepter = FriendsManager.Instance.GetFriend(tkn);
+      string strToken = kData.GetField(1);
+      FriendData pAccepter = FriendsManager.Instance.GetFriend(strToken);
 
       if (pAccepter != null && pAccepter.FriendToken == m_strFriendRequestedOrAccepted && MainMenu.IsFindingMatchFriendActive()) {
          Debug.Log(pAccepter.Nickname + " accepted your invitation!");
@@ -2967,18 +2967,18 @@ public class GameManager : MonoBehaviour {
    }
 
    private void ParseQuests(string strQuests) {
-      string[] dato = strQuests.Split(new char[] { '-' });
+      string[] aQuests = strQuests.Split(new char[] { '-' });
       Debug.LogError("QUESTS : " + strQuests);
-      for (int i = 0; i < dato.Length; i++) {
-         string d = dato[i];
-         if (string.IsNullOrEmpty(d)) {
+      for (int i = 0; i < aQuests.Length; i++) {
+         string strQuest = aQuests[i];
+         if (string.IsNullOrEmpty(strQuest)) {
             continue;
          }
 
-         string[] vals = d.Split(new char[] { '=' });
-         string strID = vals[0];
-         int iProgress = int.Parse(vals[1]);
-         int iStatus = int.Parse(vals[2]);
+         string[] aFields = strQuest.Split(new char[] { '=' });
+         string strID = aFields[0];
+         int iProgress = int.Parse(aFields[1]);
+         int iStatus = int.Parse(aFields[2]);
          m_aCurrentQuests[i].Progress = iProgress;
          m_aCurrentQuests[i].Status = iStatus;
          m_aCurrentQuests[i].Data = GetQuestData(strID);
