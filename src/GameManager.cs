@@ -3171,7 +3171,7 @@ public class GameManager : MonoBehaviour {
       return false;
    }
 
-   private Hero HasFlagAnyEnemyOf(Hero pHero) {
+   private Hero GetEnemyFlagCarrierOf(Hero pHero) {
       for (int i = 0; i < m_kHeroes.Count; i++) {
          Hero hero = m_kHeroes[i];
          if (hero != null && hero.HasFlag && hero.GetTeam() != pHero.GetTeam() && pHero != hero) {
@@ -3204,7 +3204,7 @@ public class GameManager : MonoBehaviour {
                   pBot.SetTarget(ThePlayer);
                }
             } else {
-               Hero pFlagCarrier = HasFlagAnyEnemyOf(pBot);
+               Hero pFlagCarrier = GetEnemyFlagCarrierOf(pBot);
                if (pFlagCarrier != null) {
                   pBot.SearchingForFlag = false;
                   pBot.SetTarget(pFlagCarrier);
