@@ -1151,7 +1151,7 @@ public class GameManager : MonoBehaviour {
          yield return new WaitForSeconds(fTimetoWait);
       }
 
-      Bonus pBonus = ((GameObject)GameObject.Instantiate(BonusPrefab, kPos, Quaternion.identity)).GetComponent<Bonus>();
+      Bonus pBonus = GameObject.Instantiate(BonusPrefab, kPos, Quaternion.identity).GetComponent<Bonus>();
       pBonus.Setup((Bonus.BonusTypes)eBonusType, iPos, iBonusID);
       m_kBonuses[iBonusID] = pBonus;
    }
@@ -1716,7 +1716,7 @@ public class GameManager : MonoBehaviour {
             ThePlayer.IsPlaying = true;           
             SetStartPosition(ThePlayer, iPositionIndex);
          } else {
-            Hero pHero = ((GameObject)GameObject.Instantiate(HeroPrefab, Vector3.zero, Quaternion.identity)).GetComponent<Hero>();
+            Hero pHero = GameObject.Instantiate(HeroPrefab, Vector3.zero, Quaternion.identity).GetComponent<Hero>();
             pHero.Initialize(strNickname, iUserID, eClass, eTeam, iRank);
             m_kHeroes.Add(pHero);            
             SetStartPosition(pHero, iPositionIndex);
