@@ -2218,10 +2218,8 @@ public class GameManager : MonoBehaviour {
                   Skillshot_Directional.transform.position = ThePlayer.HeroContainer.transform.position;
                   Quaternion targetRot = Quaternion.LookRotation(pointToLook - ThePlayer.HeroContainer.transform.position);
 
-                  Vector3 pointToLOok2 = pointToLook;
-
-                  pointToLOok2 = new Vector3(pointToLOok2.x, Skillshot_Directional.transform.position.y, pointToLOok2.z);
-                  Vector3 dir = (Skillshot_Directional.transform.position - pointToLOok2) * -1;
+                  Vector3 flatPointToLook = new Vector3(pointToLook.x, Skillshot_Directional.transform.position.y, pointToLook.z);
+                  Vector3 dir = (Skillshot_Directional.transform.position - flatPointToLook) * -1;
 
                   Quaternion rot = Skillshot_Directional.transform.rotation;
 
@@ -2324,7 +2322,6 @@ public class GameManager : MonoBehaviour {
             if (tap) {
                Hero pHero = hit.collider.GetComponent<Hero>();
                if (pHero != null) {
-                  int iWho = pHero.HeroID;
                   if (pHero != ThePlayer && !pHero.IsDead() && !pHero.IsInvisible()) {
                      ThePlayer.SetTarget(pHero);
                      GameHUD.ShowTarget(pHero);
