@@ -6,14 +6,14 @@ public static class AspectRatio
 	// Simply gives a "formal" 16:9, 18:9, 4:3 etc ratio based off of width and height
 	public static Vector2 GetAspectRatio(int x, int y)
 	{
-		float i = (float)x / (float)y;
-		int a = 0;
+		float ratio = (float)x / y;
+		int height = 0;
 		do
 		{
-			a++;
+			height++;
 		}
-		while (Math.Round(i * (float)a, 2) != (double)Mathf.RoundToInt(i * (float)a));
-		return new Vector2((float)Math.Round((double)(i * (float)a), 2), (float)a);
+		while (Math.Round(ratio * height, 2) != Mathf.RoundToInt(ratio * height));
+		return new Vector2((float)Math.Round(ratio * height, 2), height);
 	}
 
 	/// <summary>
@@ -21,14 +21,14 @@ public static class AspectRatio
 	/// </summary>
 	public static Vector2 GetAspectRatio( Vector2 xy )
 	{
-		float i = (float)xy.x / (float)xy.y;
-		int a = 0;
+		float ratio = xy.x / xy.y;
+		int height = 0;
 		do
 		{
-			a++;
+			height++;
 		}
-		while (Math.Round(i * (float)a, 2) != (double)Mathf.RoundToInt(i * (float)a));
-		return new Vector2((float)Math.Round((double)(i * (float)a), 2), (float)a);
+		while (Math.Round(ratio * height, 2) != Mathf.RoundToInt(ratio * height));
+		return new Vector2((float)Math.Round(ratio * height, 2), height);
 
 	}
 
@@ -37,28 +37,28 @@ public static class AspectRatio
 	// debug: it logs the aspect ratio and the resolution, if true
 	public static Vector2 GetAspectRatio(int x, int y, bool debug)
 	{
-		float i = (float)x / (float)y;
-		int a = 0;
+		float ratio = (float)x / y;
+		int height = 0;
 		do
 		{
-			a++;
+			height++;
 		}
-		while (Math.Round(i * (float)a, 2) != (double)Mathf.RoundToInt(i * (float)a));
+		while (Math.Round(ratio * height, 2) != Mathf.RoundToInt(ratio * height));
 		// The log shows the unrounded width, while the return value is rounded to two decimals.
-		if (debug) Debug.Log("Aspect ratio is " + (i * (float)a) + ":" + a + " (Resolution: " + x + "x" + y + ")");
-		return new Vector2((float)Math.Round((double)(i * (float)a), 2), (float)a);
+		if (debug) Debug.Log("Aspect ratio is " + (ratio * height) + ":" + height + " (Resolution: " + x + "x" + y + ")");
+		return new Vector2((float)Math.Round(ratio * height, 2), height);
 	}
 
 	public static Vector2 GetAspectRatio(Vector2 xy, bool debug)
 	{
-		float i = (float)xy.x / (float)xy.y;
-		int a = 0;
+		float ratio = xy.x / xy.y;
+		int height = 0;
 		do
 		{
-			a++;
+			height++;
 		}
-		while (Math.Round(i * (float)a, 2) != (double)Mathf.RoundToInt(i * (float)a));
-		if (debug) Debug.Log("Aspect ratio is " + (i * (float)a) + ":" + a + " (Resolution: " + xy.x + "x" + xy.y + ")");
-		return new Vector2((float)Math.Round((double)(i * (float)a), 2), (float)a);
+		while (Math.Round(ratio * height, 2) != Mathf.RoundToInt(ratio * height));
+		if (debug) Debug.Log("Aspect ratio is " + (ratio * height) + ":" + height + " (Resolution: " + xy.x + "x" + xy.y + ")");
+		return new Vector2((float)Math.Round(ratio * height, 2), height);
 	}
 }
