@@ -45,7 +45,7 @@ public class SpellProjectile : MonoBehaviour
 		if ( ProjectileType == ProjectileTypes.StraightPath )
 		{
 			// Holds a unit direction fixed at launch, so the bolt flies in a straight line.
-			m_kDestination = (pTarget.transform.position-pCaster.transform.position).normalized;
+			m_kStraightDir = (pTarget.transform.position-pCaster.transform.position).normalized;
 		}
 
 		if (ProjectileType == ProjectileTypes.SkillshotDirectional) {
@@ -70,30 +70,30 @@ public class SpellProjectile : MonoBehaviour
 
 	void OnTriggerEnter(Collider kCollider)
     {
-		Obstacle o = kCollider.GetComponent<Obstacle>();
-		if (o != null) {
+		Obstacle pObstacle = kCollider.GetComponent<Obstacle>();
+		if (pObstacle != null) {
 			OnImpact();
 			return;
 		}
 
-		Hero target = kCollider.GetComponent<Hero>();
+		Hero pHero = kCollider.GetComponent<Hero>();
 
 		bool fast = GameManager.Instance.GetSkill (SkillType).CastOnFriendlyTargets;
-		if (target != null && target != m_pCaster && !target.IsDead()) {
+		if (pHero != null && pHero != m_pCaster && !pHero.IsDead()) {
 
 			// BOLT_OF_LIGHT may hit allied heroes. Every other skill ignores non-enemies and keeps
 			// flying.
-			if (SkillType != Skill.SkillTypes.BOLT_OF_LIGHT && !Hero.IsEnemyOf(m_pCaster,target)) {
+			if (SkillType != Skill.SkillTypes.BOLT_OF_LIGHT && !Hero.IsEnemyOf(m_pCaster,pHero)) {
 				return;
 			}
 
-			Debug.Log ("OnTriggerEnter : " + target.name);
+			Debug.Log ("OnTriggerEnter : " + pHero.name);
 			Debug.Log ("caster is : " + m_pCaster.name);
 
 			if ( m_pCaster.IsBot || GameManager.Instance.ThePlayer == m_pCaster)
 			{
 				UIDebug.Log("sending i have hitted " + kCollider.name);
-				GameManager.Instance.SendSkillHit(SkillType,target,m_pCaster);
+				GameManager.Instance.SendSkillHit(SkillType,pHero,m_pCaster);
 			}
 
 			OnImpact();
@@ -172,16 +172,16 @@ public class SpellProjectile : MonoBehaviour
 		{
 
 	
-			Vector3 move = m_pTarget.transform.position + Vector3.up*1;
+			Vector3 aimPoint = m_pTarget.transform.position + Vector3.up*1;
 
-			transform.position = Vector3.MoveTowards(transform.position, move, SpellSpeed * Time.deltaTime);
+			transform.position = Vector3.MoveTowards(transform.position, aimPoint, SpellSpeed * Time.deltaTime);
 
 			
 			
 		}
 		else if (ProjectileType == ProjectileTypes.StraightPath) {
 
-			float realSoeedToUse = SpellSpeed;
+			float realSpeedToUse = SpellSpeed;
 
 
 			float distanceEnemyPosToSkillHit = Vector3.Distance (transform.position, m_pTarget.transform.position);
@@ -201,8 +201,8 @@ public class SpellProjectile : MonoBehaviour
 					if (realtimeTillHits > ping) {
 						float correctedFlyTime = realtimeTillHits - ping;
 						//aim better
-						realSoeedToUse = distanceEnemyPosToSkillHit / correctedFlyTime;
-						realSoeedToUse = Mathf.Clamp (realSoeedToUse, speedToUse, speedToUse * 1.15f);
+						realSpeedToUse = distanceEnemyPosToSkillHit / correctedFlyTime;
+						realSpeedToUse = Mathf.Clamp (realSpeedToUse, speedToUse, speedToUse * 1.15f);
 					}
 				}
 
@@ -211,41 +211,39 @@ public class SpellProjectile : MonoBehaviour
 			//if bot use bot preaiming
 			else
 			{
-				
-				float timeNeeded = distanceEnemyPosToSkillHit / speedToUse;
 
 				// Bot casters slow down only above 30 ms RTT, by a factor growing linearly from 0%
-				// at 20 ms to 15% at 150 ms and beyond. Example: 85 ms gives deltaNow 0.5, so
+				// at 20 ms to 15% at 150 ms and beyond. Example: 85 ms gives rttFraction 0.5, so
 				// speed 20 becomes 18.5.
 				if( GameManager.Instance.GetRTT() > 30f )
 				{
-					float xx = GameManager.Instance.GetRTT();
-					float distanceDynamicMax = 150f ; 
-					float distanceDynamicMin = 20f;
-					float deltaX = 0.15f;
-					float deltaNow = (xx - distanceDynamicMin)  / (distanceDynamicMax-distanceDynamicMin) ;	
-					if(xx > distanceDynamicMin && xx < distanceDynamicMax)
+					float rtt = GameManager.Instance.GetRTT();
+					float rttDynamicMax = 150f ; 
+					float rttDynamicMin = 20f;
+					float maxSlowdown = 0.15f;
+					float rttFraction = (rtt - rttDynamicMin)  / (rttDynamicMax-rttDynamicMin) ;	
+					if(rtt > rttDynamicMin && rtt < rttDynamicMax)
 					{
 						
-						realSoeedToUse = speedToUse - speedToUse * deltaX * deltaNow; 
+						realSpeedToUse = speedToUse - speedToUse * maxSlowdown * rttFraction; 
 						
 					}
-					if(xx>=distanceDynamicMax){
+					if(rtt>=rttDynamicMax){
 						
-						realSoeedToUse = speedToUse - speedToUse * deltaX; 
+						realSpeedToUse = speedToUse - speedToUse * maxSlowdown; 
 						
 					}
 					
 				}
 			}
 
-			transform.position += m_kDestination * Time.deltaTime * realSoeedToUse;
+			transform.position += m_kStraightDir * Time.deltaTime * realSpeedToUse;
 		}
 		else if (ProjectileType == ProjectileTypes.FollowTargetAccelerate) {
 			
 			
 			
-			Vector3 move = m_pTarget.transform.position + Vector3.up*1;
+			Vector3 aimPoint = m_pTarget.transform.position + Vector3.up*1;
 			float dist = Vector3.Distance( m_kNextPos , transform.position );
 
 			if (dist <= 0.1f) {
@@ -268,11 +266,11 @@ public class SpellProjectile : MonoBehaviour
 					SpellSpeed = 15f;
 				}
 
-			transform.position = Vector3.MoveTowards(transform.position, move, SpellSpeed * Time.deltaTime);
+			transform.position = Vector3.MoveTowards(transform.position, aimPoint, SpellSpeed * Time.deltaTime);
 		}
 
 
 	}
-	Vector3 m_kDestination;
+	Vector3 m_kStraightDir;
 
 }
