@@ -16,8 +16,8 @@ public class SpellAOE : MonoBehaviour {
 	float m_fActivationDelay;
 	float m_fActiveStart;
 
-	bool is_permanent = false;
-	bool use_trigger = false;
+	bool m_bPermanent = false;
+	bool m_bUseTrigger = false;
 
 	/// <summary>
 	/// A permanent area records each hit hero by HeroID, so it reports a hero at most once for its
@@ -25,8 +25,8 @@ public class SpellAOE : MonoBehaviour {
 	/// </summary>
 	public void InitPermanent(float fActiveDelay,Skill.SkillTypes eSkill,Hero pCaster,bool useTrigger){
 
-		use_trigger = useTrigger;
-		is_permanent = true;
+		m_bUseTrigger = useTrigger;
+		m_bPermanent = true;
 		m_kHits = new Dictionary<int, bool>();
 		m_fActivationDelay = fActiveDelay;
 		m_eSkillType = eSkill;
@@ -54,10 +54,10 @@ public class SpellAOE : MonoBehaviour {
 		if (m_pCaster == null) {
 			return;
 		}
-		if (!use_trigger) {
+		if (!m_bUseTrigger) {
 			return;
 		}
-		if (!is_permanent) {
+		if (!m_bPermanent) {
 			return;
 		}
 
@@ -65,7 +65,7 @@ public class SpellAOE : MonoBehaviour {
 
 		if (hit != null && hit != m_pCaster && !hit.IsDead() && Hero.IsEnemyOf(hit,m_pCaster))
 		{
-			if (is_permanent && m_kHits.ContainsKey(hit.HeroID)) {
+			if (m_bPermanent && m_kHits.ContainsKey(hit.HeroID)) {
 				return;
 			}
 
@@ -95,11 +95,11 @@ public class SpellAOE : MonoBehaviour {
 	
 
 		// This check keeps no hit record and runs once per Init.
-		Collider[] kHits = Physics.OverlapSphere(targetPosition, fRadius);
+		Collider[] aColliders = Physics.OverlapSphere(targetPosition, fRadius);
 
-		for ( int i=0; i < kHits.Length; ++i)
+		for ( int i=0; i < aColliders.Length; ++i)
 		{
-			Hero hit = kHits[i].GetComponent<Hero>();
+			Hero hit = aColliders[i].GetComponent<Hero>();
 
 			if (hit != null && hit != pCaster && !hit.IsDead() && Hero.IsEnemyOf(hit,m_pCaster))
 			{
