@@ -281,10 +281,10 @@ public class GameClient : MonoBehaviour
 
         // Restarts the 5-second reconnect window from this attempt.
         m_fReconnectTimer = 0.0f;
-        string struseHost = (strHost == null) ? GetServerHost() 
+        string strUseHost = (strHost == null) ? GetServerHost() 
                                                : strHost;
 
-        m_pClientConnection.BeginConnect(struseHost, PORT, new AsyncCallback(OnConnect), m_pClientConnection);
+        m_pClientConnection.BeginConnect(strUseHost, PORT, new AsyncCallback(OnConnect), m_pClientConnection);
 
     }
 
@@ -410,19 +410,18 @@ public class GameClient : MonoBehaviour
         m_fPingTimer = 0.0f;
 
         // The payload is "<id>_<rtt>", for example "7_42".
-        MsgPacket json = new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.PING, ID + "_" + RTT);
-        SendToServer(json);
+        SendToServer(new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.PING, ID + "_" + RTT));
     }
 
     //------------------------------------------------------------------------------------------------------------------------
-    public void SendToServer(MsgPacket json)
+    public void SendToServer(MsgPacket kData)
     {
         // Only queued here. It is actually written during Update while connected.
-        m_kDataToSend.Enqueue(json);
+        m_kDataToSend.Enqueue(kData);
     }
 
     //------------------------------------------------------------------------------------------------------------------------
-    private void SendToServerInternal(MsgPacket json)
+    private void SendToServerInternal(MsgPacket kData)
     {
         if (m_pStreamWriter == null)
         {
@@ -430,7 +429,7 @@ public class GameClient : MonoBehaviour
             return;
         }
 
-        string strDataToSend = json.ToString();
+        string strDataToSend = kData.ToString();
         // Counts characters, which equals bytes for ASCII text.
         int iBytes = strDataToSend.Length;
         m_iTotalBytesSent += iBytes;
@@ -497,14 +496,13 @@ public class GameClient : MonoBehaviour
         // clients' IDs.
         if (strType == MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.START))
         {
-            var iID = kData.ClientID();
             if (ID == -1)
             {
-                ID = iID;
-                print("received my id " + iID);
+                ID = iClientID;
+                print("received my id " + iClientID);
             }
             else
-                print("other id received " + iID);
+                print("other id received " + iClientID);
         }
 
         if (strType == MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.PANG) && iClientID == ID)
@@ -523,7 +521,6 @@ public class GameClient : MonoBehaviour
         // thread.
         if (pAction != null)
         {
-            var iID = kData.ClientID();
             m_kReceivedData.Enqueue(kData);
         }
     }
