@@ -54,10 +54,10 @@ public class MsgPacket
 
         public readonly MsgTypes Type;
         public readonly string Value;
-        public MsgTypeInfo(MsgTypes eType, string str)
+        public MsgTypeInfo(MsgTypes eType, string strCode)
         {
             Type = eType;
-            Value = str;
+            Value = strCode;
         }
     };
 
@@ -253,9 +253,7 @@ public class MsgPacket
     public override string ToString()
     {
         // Requires the maps to exist; both constructors call CreateMap.
-        string strMsg = m_kTypesCharsMap[Type];
-        string strPack = "{" + strMsg + Data + "}";
-        return strPack;
+        return "{" + m_kTypesCharsMap[Type] + Data + "}";
     }
 
 }
