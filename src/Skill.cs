@@ -207,8 +207,6 @@ public class Skill : ScriptableObject
 	{
 		// Cost rises linearly with the current level: with SKILLS_UPGRADE_COST 100, level 0 costs
 		// 100 and level 2 costs 300.
-		int iCost = GameManager.SKILLS_UPGRADE_COST * (1 + GetSkillLevel(eType));
-
-		return iCost;
+		return GameManager.SKILLS_UPGRADE_COST * (1 + GetSkillLevel(eType));
 	} //END GetUpgradeCost
 } //END Skill
