@@ -61,7 +61,7 @@ public class GameClient : MonoBehaviour
     private float                               m_fBytesTimer;
     private long                                m_kLastPingTimeTicks;
     private bool                                m_bStopReadingThread;
-    private bool                                m_bStopWritingThread;
+    private bool                                m_bStopWriting;
     private Queue<MsgPacket>                    m_kDataToSend = new Queue<MsgPacket>();
     private int                                 m_iBps;
     private string                              m_strUsersMatchmakingClasses;
@@ -206,7 +206,7 @@ public class GameClient : MonoBehaviour
     private void BeginNetworkThreads()
     {
         m_bStopReadingThread = false;
-        m_bStopWritingThread = false;
+        m_bStopWriting = false;
 
         IsConnected = true;
         m_pReadThread = null;
@@ -246,7 +246,7 @@ public class GameClient : MonoBehaviour
             return;
 
         // After Disconnect, anything still queued is dropped rather than written.
-        if (m_bStopWritingThread)
+        if (m_bStopWriting)
         {
             m_kDataToSend.Clear();
             return;
@@ -328,7 +328,7 @@ public class GameClient : MonoBehaviour
         RTT             = 0;
         IsConnected     = false;
         m_bStopReadingThread = true;
-        m_bStopWritingThread = true;
+        m_bStopWriting = true;
 
         if (m_pNetworkStream != null)
         {
