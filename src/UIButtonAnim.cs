@@ -18,19 +18,19 @@ public class UIButtonAnim : MonoBehaviour
 
 		// Press and release are registered in code, so the EventTrigger needs no entries set in
 		// the inspector.
-		EventTrigger.Entry _kEntry = new EventTrigger.Entry();
-		_kEntry.eventID = EventTriggerType.PointerDown;
-		EventTrigger.TriggerEvent _kEvent = new EventTrigger.TriggerEvent();
-		_kEvent.AddListener(this.OnPressed);
-		_kEntry.callback = _kEvent;
-		m_Trigger.triggers.Add(_kEntry);
+		EventTrigger.Entry kEntryPress = new EventTrigger.Entry();
+		kEntryPress.eventID = EventTriggerType.PointerDown;
+		EventTrigger.TriggerEvent kEventPress = new EventTrigger.TriggerEvent();
+		kEventPress.AddListener(this.OnPressed);
+		kEntryPress.callback = kEventPress;
+		m_Trigger.triggers.Add(kEntryPress);
 
-		EventTrigger.Entry _kEntryRelease = new EventTrigger.Entry();
-		_kEntryRelease.eventID = EventTriggerType.PointerUp;
-		EventTrigger.TriggerEvent _kEventRelease = new EventTrigger.TriggerEvent();
-		_kEventRelease.AddListener(this.OnReleased);
-		_kEntryRelease.callback = _kEventRelease;
-		m_Trigger.triggers.Add(_kEntryRelease);
+		EventTrigger.Entry kEntryRelease = new EventTrigger.Entry();
+		kEntryRelease.eventID = EventTriggerType.PointerUp;
+		EventTrigger.TriggerEvent kEventRelease = new EventTrigger.TriggerEvent();
+		kEventRelease.AddListener(this.OnReleased);
+		kEntryRelease.callback = kEventRelease;
+		m_Trigger.triggers.Add(kEntryRelease);
 	}
 
 	private void OnEnable()
@@ -47,7 +47,7 @@ public class UIButtonAnim : MonoBehaviour
 
 	bool pressed = false;
 	Vector2 pressedPos = Vector2.zero;
-	float size;
+	float cancelRadius;
 	
 	private void OnPressed(BaseEventData kData)
 	{
@@ -63,7 +63,7 @@ public class UIButtonAnim : MonoBehaviour
 		GameUtils.Reset(m_Anim);
 
 		// Half the diagonal of the rect, used by Update as the drag radius that cancels a press.
-		size = this.GetComponent<RectTransform>().sizeDelta.magnitude / 2.0f;
+		cancelRadius = this.GetComponent<RectTransform>().sizeDelta.magnitude / 2.0f;
 		m_Anim.Rewind();
 		m_Anim.Play("Pressed@");
 
@@ -94,7 +94,7 @@ public class UIButtonAnim : MonoBehaviour
 		{
 			// Treats dragging the pointer further than half the button's diagonal from the press
 			// point as a release; the null argument suppresses the click sound.
-			if (Vector2.Distance(pressedPos, (Vector2)Input.mousePosition) > size)
+			if (Vector2.Distance(pressedPos, (Vector2)Input.mousePosition) > cancelRadius)
 			{
 				OnReleased(null);
 			}
