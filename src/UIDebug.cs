@@ -80,24 +80,24 @@ public class UIDebug : MonoBehaviour
 
         ClearClassIcons();
 
-        Stack<Hero.HeroClasses> horder = new Stack<Hero.HeroClasses>();
+        Stack<Hero.HeroClasses> kClasses = new Stack<Hero.HeroClasses>();
         for (int i = 0; i < users.Length; i++)
         {
             // Each character of the string is read as one class id digit, so ids above 9 cannot be
             // represented.
             int id = int.Parse(string.Empty+users[i]);
 
-            horder.Push((Hero.HeroClasses)id);
+            kClasses.Push((Hero.HeroClasses)id);
         }
 
         // Popping the stack fills slots in reverse string order: "012" puts class 2 in
         // ClassSlot_0.
-        int counter = 0;
-        while(horder.Count > 0)
+        int iSlot = 0;
+        while(kClasses.Count > 0)
         {
             // A slot missing from IconSlots is passed on as null.
-            GameUtils.ActivateChild(IconSlots.Find("ClassSlot_" + counter), horder.Pop().ToString());
-            counter++;
+            GameUtils.ActivateChild(IconSlots.Find("ClassSlot_" + iSlot), kClasses.Pop().ToString());
+            iSlot++;
         }
     }
 
@@ -227,7 +227,6 @@ public class UIDebug : MonoBehaviour
             return;
 
         // Wraps the message in a red rich-text color tag before logging.
-        string strRich = RichTextTag.AddRichTextTags(strText, RichTextTag.Color(Color.red));
-        Log(strRich);
+        Log(RichTextTag.AddRichTextTags(strText, RichTextTag.Color(Color.red)));
     }
 }
