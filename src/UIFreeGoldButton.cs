@@ -47,9 +47,9 @@ public class UIFreeGoldButton : MonoBehaviour
         string strMinutes = iMinutes > 0 ? iMinutes + "' " : string.Empty;
         string strSeconds = iSeconds > 0 ? iSeconds + "''" : string.Empty;
 
-        TimerText.text = strHours + string.Empty + strMinutes + string.Empty + strSeconds;
+        TimerText.text = strHours + strMinutes + strSeconds;
         // Kept static so other screens can show the countdown without a reference to this button.
-        RemainingTimerString = strHours + string.Empty + strMinutes + string.Empty + strSeconds;
+        RemainingTimerString = strHours + strMinutes + strSeconds;
         Refresh();
 
         // The shop badge shows once the countdown reaches zero or below.
