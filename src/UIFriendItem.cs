@@ -33,7 +33,7 @@ public class UIFriendItem : MonoBehaviour
 
         DeleteButton.SetActive(!pData.IsOnline);
 
-        string s = pData.Rank + string.Empty;
+        string strRank = pData.Rank + string.Empty;
 
         RatingText.text = string.Empty;
 
@@ -41,7 +41,7 @@ public class UIFriendItem : MonoBehaviour
         // that a default icon with the rank as a level.
         if (pData.Rank >= 100)
         {
-            GameUtils.ActivateChild(Ranks, s);
+            GameUtils.ActivateChild(Ranks, strRank);
             RatingText.text = string.Empty + pData.Rating;
         }
 
