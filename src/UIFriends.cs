@@ -81,26 +81,26 @@ public class UIFriends : MonoBehaviour
 
         List<FriendData> friends = FriendsManager.Instance.GetFriends();
         // A copy is made so sorting never reorders the list FriendsManager returns.
-        List<FriendData> ordinatedFriends = new List<FriendData>();
+        List<FriendData> sortedFriends = new List<FriendData>();
         for (int i = 0; i < friends.Count; i++)
-            ordinatedFriends.Add(friends[i]);
+            sortedFriends.Add(friends[i]);
 
         // Online friends first, then by higher rank.
-        ordinatedFriends = ordinatedFriends.OrderByDescending(c => c.IsOnline)
-                                            .ThenByDescending(d => d.Rank)
-                                            .ToList();
+        sortedFriends = sortedFriends.OrderByDescending(f => f.IsOnline)
+                                      .ThenByDescending(f => f.Rank)
+                                      .ToList();
 
         for (int i = 0; i < m_kUIFriendItems.Count; i++)
         {
             UIFriendItem pItem = m_kUIFriendItems[i];
-            if (i >= ordinatedFriends.Count)
+            if (i >= sortedFriends.Count)
             {
                 pItem.gameObject.SetActive(false);
                 continue;
             }
 
             pItem.gameObject.SetActive(true);
-            pItem.Setup(ordinatedFriends[i]);
+            pItem.Setup(sortedFriends[i]);
         }
 
         // Content height gets 170 per friend plus one spare row, so 3 friends give 680; rows are
