@@ -285,14 +285,14 @@ public class UIGameHUD : MonoBehaviour
         }
         // Clears the latch so the frame can be hidden again once the target reference becomes
         // null.
-        hidn = false;
+        targetHidden = false;
         this.TargetObject.SetActive(true);
 
         m_pCurrentTarget = pTarget;
 
         TargetNameText.text = pTarget.Nickname;
         // HpMax must be non-zero. Float division of zero by zero gives NaN as the fill amount.
-        TargetHpBar.fillAmount = (float)pTarget.Hp / (float)pTarget.HpMax;
+        TargetHpBar.fillAmount = (float)pTarget.Hp / pTarget.HpMax;
 
         // The friendly background is the default. Only enemy targets switch to the enemy
         // background.
@@ -322,14 +322,14 @@ public class UIGameHUD : MonoBehaviour
 /// Latch that makes UpdateCurrentTarget hide the frame once per loss of target, instead of every
 /// frame.
 /// </summary>
-bool hidn = false;
+bool targetHidden = false;
     void UpdateCurrentTarget()
     {
 		// m_pCurrentTarget is never cleared in this class. This branch only fires when a Unity
 		// object compares equal to null, for example after the target is destroyed.
-		if (m_pCurrentTarget == null && !hidn) 
+		if (m_pCurrentTarget == null && !targetHidden) 
 		{
-            hidn = true; 
+            targetHidden = true; 
 			HideTarget();
 			return;
 		}
@@ -338,7 +338,7 @@ bool hidn = false;
 			return;
 
 		// Refreshed every frame, so health changes show without calling ShowTarget again.
-		TargetHpBar.fillAmount = (float)m_pCurrentTarget.Hp / (float)m_pCurrentTarget.HpMax;
+		TargetHpBar.fillAmount = (float)m_pCurrentTarget.Hp / m_pCurrentTarget.HpMax;
 	}
 
     public bool IsTargeting()
