@@ -135,11 +135,11 @@ public class UIGameResults : MonoBehaviour
         int rating = GameManager.Instance.ThePlayer.PlayerRating;
         RatingText.text = "" + rating;
 
-        RankData rankdata = GameManager.Instance.GetThePlayerRankData();
+        RankData rankData = GameManager.Instance.GetThePlayerRankData();
 
-        RankIcon.sprite = rankdata.RankIcon;
-        RankNameText.text = rankdata.RankName;
-        RankNameText.color = rankdata.RankNameColor;
+        RankIcon.sprite = rankData.RankIcon;
+        RankNameText.text = rankData.RankName;
+        RankNameText.color = rankData.RankNameColor;
     }
 
     /// <summary>
@@ -316,9 +316,9 @@ public class UIGameResults : MonoBehaviour
 
         // A non-forfeit result with 0 to 0 on both counters is shown as a draw, whatever
         // gameResults says.
-        bool b = (gameResults != GameManager.GameResultsTypes.winotherteamleft) && ((GameManager.Instance.GameHUD.GetEnemyPoints() == 0) && (GameManager.Instance.GameHUD.GetPlayerPoints() == 0));
+        bool bScoreless = (gameResults != GameManager.GameResultsTypes.winotherteamleft) && ((GameManager.Instance.GameHUD.GetEnemyPoints() == 0) && (GameManager.Instance.GameHUD.GetPlayerPoints() == 0));
 
-        if (b || (gameResults == GameManager.GameResultsTypes.draw))
+        if (bScoreless || (gameResults == GameManager.GameResultsTypes.draw))
         {
             YouWin.SetActive(false);
             YouLose.SetActive(false);
