@@ -17,10 +17,10 @@ public class UIGameRoomButton : MonoBehaviour
     public GameObject fee;
     public GameObject locked;
 
-    int m_iRand;
-    int m_iRand2;
-    int m_iRand3;
-    int m_iRand4;
+    int m_iPracticeOffset;
+    int m_iDuelOffset;
+    int m_iDeathmatchOffset;
+    int m_iWarsongOffset;
 
     public Text LockedText;
 
@@ -51,12 +51,12 @@ public class UIGameRoomButton : MonoBehaviour
             fee.SetActive(GameManager.WARSONG_GOLD_FEE > 0);
         }
 
-        // Random.Range on integers excludes the upper bound. For example, m_iRand starts between 1
-        // and 4.
-        m_iRand = Random.Range(1, 5);
-        m_iRand2 = Random.Range(2, 7);
-        m_iRand3 = Random.Range(4, 8);
-        m_iRand4 = Random.Range(5, 7);
+        // Random.Range on integers excludes the upper bound. For example, m_iPracticeOffset starts
+        // between 1 and 4.
+        m_iPracticeOffset = Random.Range(1, 5);
+        m_iDuelOffset = Random.Range(2, 7);
+        m_iDeathmatchOffset = Random.Range(4, 8);
+        m_iWarsongOffset = Random.Range(5, 7);
 
         // Calling Update here fills the player count straight away; otherwise it would first
         // appear half a second after Start.
@@ -85,9 +85,9 @@ public class UIGameRoomButton : MonoBehaviour
             iRemaining = GameManager.WARSONG_REQUIRED_MATCHES - iCompleted;
         }
 
-        var ss = iRemaining == 1 ? "match" : "matches";
+        var strMatches = iRemaining == 1 ? "match" : "matches";
 
-        LockedText.text = "play <color=yellow>" + iRemaining + "</color> more " + ss + " to unlock";
+        LockedText.text = "play <color=yellow>" + iRemaining + "</color> more " + strMatches + " to unlock";
         locked.SetActive(iRemaining > 0);
 
         // btn must be assigned on every card that has LockedText. Practice always has iRemaining
@@ -95,71 +95,72 @@ public class UIGameRoomButton : MonoBehaviour
         btn.interactable = iRemaining <= 0;
     }
 
-    float uptime = 1f;
+    float refreshTimer = 1f;
     public Button btn;
     void Update()
     {
-        uptime += Time.deltaTime;
+        refreshTimer += Time.deltaTime;
 
-        if (uptime > 0.5f)
+        if (refreshTimer > 0.5f)
         {
-            uptime = 0f;
+            refreshTimer = 0f;
 
             if (GameplayType == GameManager.GameplayTypes.DUEL)
             {
-                UsersOnlineText.text = "Players online : " + (GameManager.USERS_ONLINE_DUEL + m_iRand2);
+                UsersOnlineText.text = "Players online : " + (GameManager.USERS_ONLINE_DUEL + m_iDuelOffset);
             }
             else if (GameplayType == GameManager.GameplayTypes.DEATHMATCH)
             {
-                UsersOnlineText.text = "Players online : " + (GameManager.USERS_ONLINE_DEATHMATCH + m_iRand3);
+                UsersOnlineText.text = "Players online : " + (GameManager.USERS_ONLINE_DEATHMATCH + m_iDeathmatchOffset);
             }
             else if (GameplayType == GameManager.GameplayTypes.PRACTICE)
             {
-                UsersOnlineText.text = "Players online : " + (GameManager.USERS_ONLINE_PRACTICE + m_iRand);
+                UsersOnlineText.text = "Players online : " + (GameManager.USERS_ONLINE_PRACTICE + m_iPracticeOffset);
             }else if (GameplayType == GameManager.GameplayTypes.WARSONG)
             {
                 // WARSONG adds its offset to the practice base count.
-                UsersOnlineText.text = "Players online : " + (GameManager.USERS_ONLINE_PRACTICE + m_iRand4);
+                UsersOnlineText.text = "Players online : " + (GameManager.USERS_ONLINE_PRACTICE + m_iWarsongOffset);
             }
 
             // About a 1 in 20 chance every half second to drift each offset by -1, 0 or +1. Each
-            // offset is clamped from below, for example m_iRand never drops under 3 after a drift.
+            // offset is clamped from below, for example m_iPracticeOffset never drops under 3 after
+            // a drift.
             if (Random.Range(0, 20) == 5)
             {
-                if (m_iRand > 2)
+                if (m_iPracticeOffset > 2)
                 {
-                    m_iRand += Random.Range(-1, 2);
+                    m_iPracticeOffset += Random.Range(-1, 2);
                 }
-                if (m_iRand <= 2)
+                if (m_iPracticeOffset <= 2)
                 {
-                    m_iRand = 3;
-                }
-
-                if (m_iRand2 > 3)
-                {
-                    m_iRand2 += Random.Range(-1, 2);
-                }
-                if (m_iRand2 <= 3)
-                {
-                    m_iRand2 = 4;
+                    m_iPracticeOffset = 3;
                 }
 
-                if (m_iRand3 > 4)
+                if (m_iDuelOffset > 3)
                 {
-                    m_iRand3 += Random.Range(-1, 2);
+                    m_iDuelOffset += Random.Range(-1, 2);
                 }
-                if (m_iRand3 <= 4)
+                if (m_iDuelOffset <= 3)
                 {
-                    m_iRand3 = 5;
+                    m_iDuelOffset = 4;
                 }
 
-                if (m_iRand4 > 4)
+                if (m_iDeathmatchOffset > 4)
                 {
-                    m_iRand4 += Random.Range(-1, 2);
+                    m_iDeathmatchOffset += Random.Range(-1, 2);
                 }
-                if (m_iRand4 <= 4)
+                if (m_iDeathmatchOffset <= 4)
                 {
-                    m_iRand4 = 5;
+                    m_iDeathmatchOffset = 5;
+                }
+
+                if (m_iWarsongOffset > 4)
+                {
+                    m_iWarsongOffset += Random.Range(-1, 2);
+                }
+                if (m_iWarsongOffset <= 4)
+                {
+                    m_iWarsongOffset = 5;
                 }
             }
         }
