@@ -51,10 +51,9 @@ public class UIHeroBar : MonoBehaviour
 
 	public void SetName(Hero pHero)
 	{
-		string s = pHero.Nickname;
 		// Strips digits and hyphens from the nickname, then lowercases it and capitalises the
 		// first letter, so "JOHN-42" shows as "John".
-		string result = Regex.Replace(s, "[\\d-]", string.Empty);
+		string result = Regex.Replace(pHero.Nickname, "[\\d-]", string.Empty);
 
 		result = result.ToLower();
 		if (result.Length > 0)
