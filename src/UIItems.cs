@@ -61,8 +61,7 @@ public class UIItems : MonoBehaviour
 
 	public bool IsInventoryFull() 
 	{
-		bool isInventoryFull = true;
-		return isInventoryFull;
+		return true;
 	}
 
 	void Update ()
