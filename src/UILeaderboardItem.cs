@@ -52,29 +52,29 @@ public class UILeaderboardItem : MonoBehaviour
 
 		// Because '-' is the separator, a name containing '-' gives more than five fields and the
 		// row is hidden.
-		string[] s = strData.Split(new char[] {'-'});
-		if (s.Length <= 0)
+		string[] aFields = strData.Split(new char[] {'-'});
+		if (aFields.Length <= 0)
 		{
 			gameObject.SetActive(false);
 			return;
 		}
-		if (s.Length != 5)
+		if (aFields.Length != 5)
 		{
 			gameObject.SetActive(false);
 			return;
 		}
 
-		string strName = s[0];
+		string strName = aFields[0];
 		// int.Parse throws on non-numeric text; nothing here catches it.
-		int rating = int.Parse(s[1]);
-		int gamesCompleted = int.Parse(s[2]);
+		int rating = int.Parse(aFields[1]);
+		int gamesCompleted = int.Parse(aFields[2]);
 		// Each class score is one character: '0' to '9', or 'A' for 10. The fourth field must be
 		// at least five characters long, e.g. "9A305" gives 9, 10, 3, 0, 5.
-		int wizardRating = s[3][0] == 'A' ? 10 : int.Parse("" + s[3][0]);
-		int shamanRating = s[3][1] == 'A' ? 10 : int.Parse("" + s[3][1]);
-		int priestRating = s[3][2] == 'A' ? 10 : int.Parse("" + s[3][2]);
-		int warlockRating = s[3][3] == 'A' ? 10 : int.Parse("" + s[3][3]);
-		int sorcererRating = s[3][4] == 'A' ? 10 : int.Parse("" + s[3][4]);
+		int wizardRating = aFields[3][0] == 'A' ? 10 : int.Parse("" + aFields[3][0]);
+		int shamanRating = aFields[3][1] == 'A' ? 10 : int.Parse("" + aFields[3][1]);
+		int priestRating = aFields[3][2] == 'A' ? 10 : int.Parse("" + aFields[3][2]);
+		int warlockRating = aFields[3][3] == 'A' ? 10 : int.Parse("" + aFields[3][3]);
+		int sorcererRating = aFields[3][4] == 'A' ? 10 : int.Parse("" + aFields[3][4]);
 
 		// Only a class score of 10 gets the coloured icon; any lower score gets the grey icon.
 		WizardIcon.sprite = wizardRating == 10 ? GameManager.Instance.GetClassData(Hero.HeroClasses.WIZARD).ClassIcon : GameManager.Instance.GetClassData(Hero.HeroClasses.WIZARD).ClassIconGrey; 
@@ -96,12 +96,11 @@ public class UILeaderboardItem : MonoBehaviour
 		WarlockText.color = warlockRating == 10 ? Color.white : new Color(Color.white.r, Color.white.g, Color.white.b, 0.2f); 
 		SorcererText.color = sorcererRating == 10 ? Color.white : new Color(Color.white.r, Color.white.g, Color.white.b, 0.2f); 
 
-		RankData rData = GameManager.Instance.GetRankDataFromRating(rating);
-		RankIcon.sprite = rData.RankIcon;
+		RankIcon.sprite = GameManager.Instance.GetRankDataFromRating(rating).RankIcon;
 
         // A fifth field above 0 marks this row as the player's, and its rank is saved for the
         // scroll snap.
-        IsPlayer = int.Parse(s[4]) > 0;
+        IsPlayer = int.Parse(aFields[4]) > 0;
         if (IsPlayer)
         {
             PlayerLeaderboardIndex = iIndex;
